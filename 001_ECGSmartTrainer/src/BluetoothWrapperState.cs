@@ -1,0 +1,11 @@
+namespace ECGSmartTrainer
+{
+    public enum BluetoothWrapperState
+    {
+        IDLE,
+        CONNECTING,
+        CONNECTED,
+        DISCONNECTING,
+        RECONNECTING,
+    }
+}

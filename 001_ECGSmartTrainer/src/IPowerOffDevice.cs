@@ -1,0 +1,11 @@
+namespace ECGSmartTrainer {
+    /// <summary>
+    /// Интерфейс для выключения устройства
+    /// </summary>
+    public interface IPowerOffDevice {
+        /// <summary>
+        /// Выключить устройство
+        /// </summary>
+        void PowerOff();
+    }
+}
