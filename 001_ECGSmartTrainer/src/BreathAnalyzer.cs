@@ -85,7 +85,7 @@ namespace ECGSmartTrainer
             BreathEvent?.Invoke(e.Time, e);
             // Only exhales are counted towards rate reporting, but every event is forwarded
             // through BreathEvent.
-            if (e.EventType == MelraVex.DalvaLix.PneumoDetector.RDEventType.Exhale)
+            if (e.EventType == MelraVex.DalvaLix.PneumoDetector.RDEventType.outbreath)
             {
                 brList.Add(e);
                 // Throttles output: a rate is reported only when the latest exhale is more than 5

@@ -50,7 +50,7 @@ namespace ECGSmartTrainer
         public StepAnalyzer()
         {
             stepsTimeList = new List<DateTime>();
-            var settings = DalnodexInertialAnalyzerSettings.GetDefault(SamplingFrequency.FS50Hz);
+            var settings = DalnodexInertialAnalyzerSettings.GetDefault(SamplingFrequency._50Hz);
             settings.HVPoseOrientationAnalyzer_Timeout = 4;
             inertialAnalyzer = new DalnodexInertialAnalyzer(settings);
             stepRateData = new StepRateData();

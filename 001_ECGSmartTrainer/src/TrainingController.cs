@@ -622,7 +622,7 @@ namespace ECGSmartTrainer
             _edfObject.AddCommentPoint(args.BeginTimestamp, String.Format("POSE {0}", args.Orientation));
 
             ECGMomentTypeEnum episodeType;
-            if (args.Orientation == OrientationType.HorizontalBackwards)
+            if (args.Orientation == OrientationType.Horizontal)
                 episodeType = ECGMomentTypeEnum.PoseHorizontal;
             else
                 episodeType = ECGMomentTypeEnum.PoseVertical;

@@ -139,7 +139,7 @@ namespace MelraVex.MathLib.FuncApproximation
 				// Stops once the L1 error falls by less than the accuracy factor; e.g.
 				// accuracy=0.99, minError=100 stops at any error >= 99. The last pass stays in
 				// yfit.
-				var error = Basic.SumAbsArray(residual);
+				var error = MatrixAlgebra.Basic.SumAbsArray(residual);
 				// опасность осцилляций
 				if (error >= accuracy * minError) // если ошибка уменьшилась НЕ сильно (меньше чем в accuracy раз) 
 					break; // то дальше смотреть нет смысла, но результат оставить

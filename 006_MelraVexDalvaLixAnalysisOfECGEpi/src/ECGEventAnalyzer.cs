@@ -5,7 +5,6 @@ using MelraVex.MathLib.Common;
 using MelraVex.MathLib.Filters;
 using MelraVex.DalvaLix.QRSDetector;
 using MelraVex.MathLib.Resampling;
-using MelraVex.ECG.QRSAnalyzer;
 
 namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
 {

@@ -124,7 +124,7 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
                 signal[i].Read(begin, signal_local, 0, delta);
                 signals[i] = signal_local;
             }
-            var parameters = qrsAnalyzer.Detect(signals, QRSMarkersSyncType.PQRST, true, false, true, true, -1, -1, -1, -1, -1, deltaTime);
+            var parameters = qrsAnalyzer.Detect(signals, QRSMarkersSyncType.All, true, false, true, true, -1, -1, -1, -1, -1, deltaTime);
             
             Interval<double> PBounds_Raw = null;
             if ((parameters[0].PB >= 0) && (parameters[0].PE >= 0))

@@ -52,7 +52,15 @@ namespace MelraVex.DalvaLix.PneumoDetector
         /// <summary>
         /// На основе пульса.
         /// </summary>
-        Pulse = 4
+        Pulse = 4,
+        /// <summary>
+        /// Central venous pressure.
+        /// </summary>
+        CVP = 5,
+        /// <summary>
+        /// Chest movement seen by the accelerometer, correlated over the X, Y and Z modulus.
+        /// </summary>
+        XYZModulo_Correlation = 6
     }
 }
 

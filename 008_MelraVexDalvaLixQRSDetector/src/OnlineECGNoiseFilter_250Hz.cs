@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using MelraVex.ECG.QRSAnalyzer;
 using MelraVex.MathLib.Common;
 using MelraVex.MathLib.Filters;
 

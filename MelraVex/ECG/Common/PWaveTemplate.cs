@@ -1,0 +1,9 @@
+namespace MelraVex.ECG.Common
+{
+    /// <summary>
+    /// Образец зубца P.
+    /// </summary>
+    public class PWaveTemplate
+    {
+    }
+}

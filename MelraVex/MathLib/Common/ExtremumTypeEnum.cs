@@ -1,0 +1,8 @@
+namespace MelraVex.MathLib.Common
+{
+    public enum ExtremumTypeEnum
+    {
+        Min,
+        Max
+    }
+}
