@@ -187,12 +187,15 @@ namespace MelraVex.ECG
                     findExtremeIntervals(beginIndex, endIndex, channelNumber, type == 0, angle, begins, angles, lengths);
                     analyzeExtremeIntervals(begins, angles, lengths, channelNumber);
                     for (int i = 0; i < begins.Count; i++)
+                        Console.WriteLine($"  cand type{type} {begins[i] / filteringFrequency:F3} len {lengths[i]} ang {angles[i]:F3}");
+                    for (int i = 0; i < begins.Count; i++)
                         if (bestBegin < 0 || (isBegin ? begins[i] < bestBegin : begins[i] + lengths[i] > bestBegin + bestLength))
                         {
                             bestBegin = begins[i];
                             bestLength = lengths[i];
                         }
                 }
+                Console.WriteLine($"DBG ch{channelNumber} isBegin={isBegin} angle={angle} win=[{beginIndex / filteringFrequency:F3},{endIndex / filteringFrequency:F3}] best=[{bestBegin / filteringFrequency:F3} len {bestLength}] dEdge={(bestBegin < 0 ? 0 : firstDerivative[channelNumber][isBegin ? bestBegin : bestBegin + bestLength - 1]):F3} quiet={quietLevel:F3} fallback={fallbackIndex / filteringFrequency:F3}");
                 if (bestBegin >= 0 && Math.Abs(firstDerivative[channelNumber][isBegin ? bestBegin : bestBegin + bestLength - 1]) < quietLevel)
                 {
                     double exactVertex;

@@ -68,7 +68,7 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
 
         public double Time => (qrsIndex == 0) ? 0.0 : qrsList[qrsIndex - 1].Time;
 
-        public double? LastEnd { get; set; }
+        public double? LastEnd { get; private set; }
 
         public bool IsOpen => avBlockFlag;
 

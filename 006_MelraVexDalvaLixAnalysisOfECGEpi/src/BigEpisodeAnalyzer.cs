@@ -36,7 +36,7 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
 
         public double Time => analyzer.Time;
 
-        public double? LastEnd { get; set; }
+        public double? LastEnd { get; private set; }
 
         public bool IsOpen => confirmed && CanGrow;
 

@@ -26,7 +26,7 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
 
         public double Time => channelAnalyzers.Min(x => x.Time);
 
-        public double? LastEnd { get; set; }
+        public double? LastEnd { get; private set; }
 
         /// <summary>
         /// Detected waves are padded by 3 s on each side, so while fibrillation goes on the last

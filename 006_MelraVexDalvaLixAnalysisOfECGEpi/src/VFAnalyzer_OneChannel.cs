@@ -101,7 +101,7 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
                 for (int j = 0; j < dt && found; j++)
                 {
                     int dji2 = j * 2;
-                    found = extremums[index - dji2 - 1].Type == ExtremumTypeEnum.Max && extremums[index - dji2 - 2].Type == ExtremumTypeEnum.Min;
+                    found = extremums[index - dji2 - 1].Type == ExtremumTypeEnum.Min && extremums[index - dji2 - 2].Type == ExtremumTypeEnum.Max;
                     list1.Add((extremums[index - dji2].Time - extremums[index - dji2 - 1].Time) / (double)samplingRate);
                     list2.Add((extremums[index - dji2 - 1].Time - extremums[index - dji2 - 2].Time) / (double)samplingRate);
                     float x = extremums[index - dji2].Value - extremums[index - dji2 - 1].Value;

@@ -9,7 +9,7 @@ namespace ECGSmartTrainer.Tests.Library
     /// </summary>
     public static class SyntheticEcg
     {
-        public static float[] Make(IList<double> beatTimes, double samplingRate, double seconds)
+        public static float[] Make(IList<double> beatTimes, double samplingRate, double seconds, double pWave = 0.15)
         {
             var random = new Random(1);
             var signal = new float[(int)(seconds * samplingRate)];
@@ -22,7 +22,7 @@ namespace ECGSmartTrainer.Tests.Library
                     double d = t - beat;
                     if (d < -0.4 || d > 0.6)
                         continue;
-                    v += 0.15 * Wave(d + 0.16, 0.025)
+                    v += pWave * Wave(d + 0.16, 0.025)
                         - 0.1 * Wave(d + 0.025, 0.008)
                         + 1.2 * Wave(d, 0.01)
                         - 0.25 * Wave(d - 0.025, 0.008)
