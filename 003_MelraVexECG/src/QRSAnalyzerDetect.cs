@@ -1,5 +1,3 @@
-using MelraVex.MathLib;
-using MelraVex.MathLib.Common;
 using MelraVex.MathLib.Filters;
 using MelraVex.MathLib.Resampling;
 using System;
@@ -62,7 +60,8 @@ namespace MelraVex.ECG
 
             // QRS: around the steepest slope near the R peak, the complex is bounded by quiet runs
             // of 10 ms whose slope stays under 5% of the steepest one; the first bend after the
-            // left run is the start and the last bend before the right run is the end.
+            // left run is the start and the last bend before the right run is the end, each
+            // reaching a slope under 10% of the steepest one.
             int run = (int)(0.01 * filteringFrequency + 0.5);
             for (int c = 0; c < channels.Length; c++)
             {
@@ -82,8 +81,8 @@ namespace MelraVex.ECG
                 int e = steep;
                 for (int k = 0; k < run && e < d.Length - 1; e++)
                     k = Math.Abs(d[e + 1]) < quietLevel ? k + 1 : 0;
-                result[c].QRSB = fixedQRSB >= 0 ? fixedQRSB / frequency : findQRSBound(c, b, steep, Math.Min(b + run - 1, steep), quietLevel, true);
-                result[c].QRSE = fixedQRSE >= 0 ? fixedQRSE / frequency : findQRSBound(c, steep, e, Math.Max(e - run + 1, steep), quietLevel, false);
+                result[c].QRSB = fixedQRSB >= 0 ? fixedQRSB / frequency : findQRSBound(c, b, steep, Math.Min(b + run - 1, steep), 2 * quietLevel, true);
+                result[c].QRSE = fixedQRSE >= 0 ? fixedQRSE / frequency : findQRSBound(c, steep, e, Math.Max(e - run + 1, steep), 2 * quietLevel, false);
             }
             if ((syncType & QRSMarkersSyncType.SyncQRSBE) != 0)
                 SynchronizeQRSBE(result);
@@ -167,39 +166,42 @@ namespace MelraVex.ECG
 #endregion
 
         /// <summary>
-        /// Граница QRS по самому раннему (начало) или самому позднему (конец) экстремальному
-        /// интервалу в окне.
+        /// Граница QRS по самому раннему (начало) или самому позднему (конец) значимому
+        /// экстремальному интервалу в окне.
         /// </summary>
         /// <returns>Граница (сек) или fallbackIndex, если подходящих интервалов нет.</returns>
-        private double findQRSBound(int channelNumber, int beginIndex, int endIndex, int fallbackIndex, double quietLevel, bool isBegin)
+        private double findQRSBound(int channelNumber, int beginIndex, int endIndex, int fallbackIndex, double edgeLevel, bool isBegin)
         {
             // As in the vertex search, bends are looked for at 5 and then at 3 degrees (only at 3
-            // for low-amplitude channels). The chosen bend must touch the quiet run, otherwise
-            // the real bound was too flat for this angle.
+            // for low-amplitude channels). Bends turning less than a quarter of the strongest turn
+            // in the window are noise. The chosen bend must start (end) where the slope is under
+            // edgeLevel, otherwise the real bound was too flat for this angle.
             for (double angle = lowAmplitudeChannel[channelNumber] ? 3 : 5; angle >= 3; angle -= 2)
             {
-                int bestBegin = -1, bestLength = 0;
+                List<int> begins = new List<int>(), lengths = new List<int>();
+                List<double> turns = new List<double>();
                 // Bends of both directions count: a start may turn up or down, and so may an end.
                 for (int type = 0; type < 2; type++)
                 {
-                    List<int> begins = new List<int>(), lengths = new List<int>();
-                    List<double> angles = new List<double>();
-                    findExtremeIntervals(beginIndex, endIndex, channelNumber, type == 0, angle, begins, angles, lengths);
-                    analyzeExtremeIntervals(begins, angles, lengths, channelNumber);
-                    for (int i = 0; i < begins.Count; i++)
-                        Console.WriteLine($"  cand type{type} {begins[i] / filteringFrequency:F3} len {lengths[i]} ang {angles[i]:F3}");
-                    for (int i = 0; i < begins.Count; i++)
-                        if (bestBegin < 0 || (isBegin ? begins[i] < bestBegin : begins[i] + lengths[i] > bestBegin + bestLength))
-                        {
-                            bestBegin = begins[i];
-                            bestLength = lengths[i];
-                        }
+                    List<int> typeBegins = new List<int>(), typeLengths = new List<int>();
+                    List<double> typeTurns = new List<double>();
+                    findExtremeIntervals(beginIndex, endIndex, channelNumber, type == 0, angle, typeBegins, typeTurns, typeLengths);
+                    analyzeExtremeIntervals(typeBegins, typeTurns, typeLengths, channelNumber);
+                    begins.AddRange(typeBegins);
+                    lengths.AddRange(typeLengths);
+                    turns.AddRange(typeTurns);
                 }
-                Console.WriteLine($"DBG ch{channelNumber} isBegin={isBegin} angle={angle} win=[{beginIndex / filteringFrequency:F3},{endIndex / filteringFrequency:F3}] best=[{bestBegin / filteringFrequency:F3} len {bestLength}] dEdge={(bestBegin < 0 ? 0 : firstDerivative[channelNumber][isBegin ? bestBegin : bestBegin + bestLength - 1]):F3} quiet={quietLevel:F3} fallback={fallbackIndex / filteringFrequency:F3}");
-                if (bestBegin >= 0 && Math.Abs(firstDerivative[channelNumber][isBegin ? bestBegin : bestBegin + bestLength - 1]) < quietLevel)
+                double maxTurn = 0;
+                foreach (double turn in turns)
+                    maxTurn = Math.Max(maxTurn, turn);
+                int best = -1;
+                for (int i = 0; i < begins.Count; i++)
+                    if (turns[i] >= 0.25 * maxTurn && (best < 0 || (isBegin ? begins[i] < begins[best] : begins[i] + lengths[i] > begins[best] + lengths[best])))
+                        best = i;
+                if (best >= 0 && Math.Abs(firstDerivative[channelNumber][isBegin ? begins[best] : begins[best] + lengths[best] - 1]) < edgeLevel)
                 {
                     double exactVertex;
-                    findExtremeIntervalsVertex(bestBegin, bestLength, channelNumber, out exactVertex, true, isBegin);
+                    findExtremeIntervalsVertex(begins[best], lengths[best], channelNumber, out exactVertex, true, isBegin);
                     return exactVertex;
                 }
             }

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MelraVex.DalvaLix.AnalysisOfECGEpisodes;
+using Xunit;
+
+namespace ECGSmartTrainer.Tests.Library
+{
+    public class QRSDelineationTests
+    {
+        [Fact]
+        public void BoundariesOfEachBeatComeOutWhereTheyWerePut()
+        {
+            // The episode analyzer hands every beat to QRSAnalyzer.Detect through PWaveAnalyzer.
+            const int fs = 500;
+            var beatTimes = SyntheticEcg.Regular(0.5, 0.9, 30);
+            var ecg = SyntheticEcg.Make(beatTimes, fs, 30);
+            var analyzer = new ECGEventAnalyzer(new decimal[] { 0 }, fs);
+            var beats = new List<QRSEventArgs>();
+            analyzer.QRSEvent += (s, e) => beats.Add(e);
+            for (int i = 0; i + fs <= ecg.Length; i += fs)
+                analyzer.Analyze(new[] { ecg.Skip(i).Take(fs).ToArray() }, fs);
+
+            Assert.True(beats.Count > 20, $"{beats.Count} beats");
+            foreach (var beat in beats.Skip(3))
+            {
+                double r = beatTimes.OrderBy(t => Math.Abs(t - beat.Time)).First();
+                Assert.InRange(beat.QRSBounds.Begin - r, -0.06, -0.02);
+                Assert.InRange(beat.QRSBounds.End - r, 0.02, 0.06);
+                Assert.InRange(beat.TEnd - r, 0.33, 0.45);
+                Assert.InRange(beat.PBounds_Raw.Begin - r, -0.26, -0.18);
+                Assert.InRange(beat.PBounds_Raw.End - r, -0.14, -0.07);
+            }
+        }
+    }
+}
