@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using MelraVex.DalvaLix.AnalysisOfECGEpisodes;
-using MelraVex.Prototype.DataModel;
 using System;
 using Android.Util;
 using System.Collections.Generic;

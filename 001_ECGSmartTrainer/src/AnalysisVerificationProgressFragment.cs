@@ -127,7 +127,7 @@ namespace ECGSmartTrainer
 
         public void UpdateRecordTime(double recordTime)
         {
-            string text = TrainingFragment.GetDurationText(TimeSpan.FromSeconds(recordTime));
+            string text = TrainingFragment.GetDurationText(TimeSpan.FromSeconds(recordTime), null);
             recordTimeText.Text = text;
         }
 

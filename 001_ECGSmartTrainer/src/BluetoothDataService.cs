@@ -284,7 +284,7 @@ namespace ECGSmartTrainer
             // state changes and the stop message is sent.
             _stopReason = SessionStopReasons.STORAGE_SPACE_RAN_OUT;
             StopRecord();
-            SendMessage(TrainingMessage.SESSION_STOPPED, (int)SessionStopStatuses.NOT_ENOUGH_STORAGE_SPACE);
+            SendMessage(TrainingMessage.SESSION_STOPPED, (int)SessionStopReasons.STORAGE_SPACE_RAN_OUT);
 
             // The foreground notification is kept but replaced by the finished one, because the
             // service stays in the foreground after the recording ends.
@@ -316,7 +316,7 @@ namespace ECGSmartTrainer
             // The reason is stored before StopRecord, as for the storage case.
             _stopReason = SessionStopReasons.AUTO_STOP;
             StopRecord();
-            SendMessage(TrainingMessage.SESSION_STOPPED, (int)SessionStopStatuses.AUTO_STOP);
+            SendMessage(TrainingMessage.SESSION_STOPPED, (int)SessionStopReasons.AUTO_STOP);
 
             var notification = NotificationHelper.Instance.MakeRecordingFinishedNotification();
 
@@ -533,9 +533,9 @@ namespace ECGSmartTrainer
             // DISCONNECTED from a stale count.
             ResponseHandler.SecondsWithoutUpdate = 0;
 
-            // A connect is only accepted from JUST_STARTED or DISCONNECTED. Other states are
+            // A connect is only accepted from IDLE or DISCONNECTED. Other states are
             // logged and ignored.
-            if (_state == BluetoothDataServiceState.JUST_STARTED || _state == BluetoothDataServiceState.DISCONNECTED)
+            if (_state == BluetoothDataServiceState.IDLE || _state == BluetoothDataServiceState.DISCONNECTED)
             {
                 ChangeState(BluetoothDataServiceState.CONNECTING);
                 // With no saved device address, the service returns to IDLE without creating a
@@ -772,8 +772,8 @@ namespace ECGSmartTrainer
             string filePath = Preferences.Get(Resources.GetText(Resource.String.EMULATION_RECORD_FILE_PATH_PREF), "");
             Log.Debug(TAG, "init emulation from " + filePath);
 
-            // Emulation can only start from JUST_STARTED.
-            if (_state == BluetoothDataServiceState.JUST_STARTED)
+            // Emulation can only start from IDLE.
+            if (_state == BluetoothDataServiceState.IDLE)
             {
                 ChangeState(BluetoothDataServiceState.CONNECTING);
                 _device = new ECGEmulator(filePath);
@@ -920,7 +920,7 @@ namespace ECGSmartTrainer
                 .SetSmallIcon(Resource.Drawable.ic_stat_notification_ecg)
                 .SetColor(this.ApplicationContext.GetColor(Resource.Color.colorPrimary))
                 .SetContentTitle(AppResources.Get(this.ApplicationContext, Resource.String.WARNING))
-                .SetContentText(AppResources.Get(this.ApplicationContext, Resource.String.TRAINING_TIME_LIMIT_REACHED))
+                .SetContentText(AppResources.Get(this.ApplicationContext, Resource.String.training_time_limit_reached))
                 .SetContentIntent(backPendingIntent)
                 .SetAutoCancel(true);
 

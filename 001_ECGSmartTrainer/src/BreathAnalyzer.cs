@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MelraVex.Common.DB;
 using MelraVex.DalvaLix.PneumoDetector.Mobile;
 namespace ECGSmartTrainer
 {

@@ -20,7 +20,6 @@ using Microcharts;
 using System.Threading.Tasks;
 using System.Threading;
 using Android.App;
-using SQLiteNetExtensions.Extensions;
 using Android.Runtime;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 

@@ -110,7 +110,7 @@ namespace ECGSmartTrainer
                 apiEndpoint = endpointSb.ToString();
             }
 
-            await WebHelper.MakePatchRequest(apiEndpoint, "{\"is_read\":\"1\"}");
+            await WebHelper.MakePatchRequest(apiEndpoint, "{\"is_read\":\"1\"}", null);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
@@ -385,7 +385,7 @@ namespace ECGSmartTrainer
                     if (prevDt == null || (m.CreatedAt != null && IsFromAnotherDay((DateTime)prevDt, (DateTime)m.CreatedAt)))
                     {
                         prevDt = new DateTime(((DateTime)m.CreatedAt).Year, ((DateTime)m.CreatedAt).Month, ((DateTime)m.CreatedAt).Day);
-                        var dayDivider = new ChatViewItem(ChatViewItemType.DaysDivider, prevDt.Value.ToString("d MMMM"));
+                        var dayDivider = new ChatViewItem(ChatViewItemType.DaysDivider, prevDt.Value.ToString("d MMMM"), null);
                         list.Add(dayDivider);
                     }
 

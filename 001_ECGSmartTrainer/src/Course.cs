@@ -258,7 +258,7 @@ namespace ECGSmartTrainer
                 UpdatedAt = DateTime.Now.ToUniversalTime(),
                 IsTemporary = temporary,
                 Status = TrainingStatus.Planned,
-                TrainingType = (int)TrainingType.Unknown,
+                TrainingType = (int)TrainingTypes.OrdinaryTraining,
 
             };
             if (cs.ShowDuration == 1)
@@ -280,7 +280,7 @@ namespace ECGSmartTrainer
         public static Training CreateNewSmwt(CourseSettings cs)
         {
             var training = CreateNewTraining(cs, true);
-            training.TrainingType = (int)TrainingType.SMWT;
+            training.TrainingType = (int)TrainingTypes.Walk6minTraining;
             training.Duration = 6;
             training.Description = Android.App.Application.Context.GetString(Resource.String.training_description_smwt);
             training.HeartRateMax = null;

@@ -192,7 +192,7 @@ namespace ECGSmartTrainer
                             // The dialog is shown before the course is cleared, and the activity's
                             // preferences, navigation and switch are refreshed after, so they read
                             // the cleared state.
-                            Course.ClearCourse(complete: false, tokenLost: true);
+                            Course.ClearCourse(false, true);
 
                             (Activity as MainActivity)!.UpdatePreferences();
                             (Activity as MainActivity)!.UpdateNavigation();

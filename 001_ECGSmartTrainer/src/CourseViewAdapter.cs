@@ -1,7 +1,5 @@
 using Android.Content.Res;
 using AndroidX.RecyclerView.Widget;
-using ECGSmartTrainer.Core;
-using MelraVex.Prototype.DataModel;
 using System;
 using System.Collections.Generic;
 using Android.Graphics;
@@ -32,7 +30,7 @@ namespace ECGSmartTrainer
         /// Never null after construction: an unlinked course yields an empty list, so ItemCount is
         /// zero rather than failing.
         /// </summary>
-        List<MelraVex.Prototype.DataModel.Session.Training> trainingList;
+        List<Training> trainingList;
 
         View itemView;
 
@@ -44,7 +42,7 @@ namespace ECGSmartTrainer
             UpdateList();
         }
 
-        public MelraVex.Prototype.DataModel.Session.Training GetTrainingByIndex(int index)
+        public Training GetTrainingByIndex(int index)
         {
             // Index is an adapter position; out-of-range values throw, and positions go stale if
             // the list was updated without notifying the view.

@@ -19,9 +19,7 @@ using Android.Util;
 using Google.Android.Material.Dialog;
 using Android.Views.InputMethods;
 using Java.IO;
-using ECGSmartTrainer.Upload;
 using Newtonsoft.Json;
-using ECGSmartTrainer.ECGLight;
 
 namespace ECGSmartTrainer
 {

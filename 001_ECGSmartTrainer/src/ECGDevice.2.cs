@@ -298,9 +298,9 @@ namespace ECGSmartTrainer
         [JsonProperty("type")]
         public string type = "TB";
 
-        public TrainingBeginMessage(int id, string guid, double time)
+        public TrainingBeginMessage(int trainingId, string guid, double time)
         {
-            this.id = id;
+            this.id = trainingId;
             this.time = time;
             this.guid = guid;
         }
@@ -314,9 +314,9 @@ namespace ECGSmartTrainer
         /// <summary>
         /// End messages set no guid, so the key is omitted from their JSON.
         /// </summary>
-        public TrainingEndMessage(int id, double time)
+        public TrainingEndMessage(int trainingId, double time)
         {
-            this.id = id;
+            this.id = trainingId;
             this.time = time;
         }
     }
@@ -329,9 +329,9 @@ namespace ECGSmartTrainer
         [JsonProperty("type")]
         public string type = "HR";
 
-        public TrainingHRMessage(int id, string guid, double time, int value)
+        public TrainingHRMessage(int trainingId, string guid, double time, int value)
         {
-            this.id = id;
+            this.id = trainingId;
             this.time = time;
             this.value = value;
             this.guid = guid;
@@ -352,9 +352,9 @@ namespace ECGSmartTrainer
         [JsonProperty("type")]
         public string type = "GEO";
 
-        public TrainingGeoMessage(int id, string guid, double time, double latitude, double longitude, double altitude)
+        public TrainingGeoMessage(int trainingId, string guid, double time, double latitude, double longitude, double altitude)
         {
-            this.id = id;
+            this.id = trainingId;
             this.time = time;
             this.guid = guid;
             this.latitude = latitude;
@@ -368,9 +368,9 @@ namespace ECGSmartTrainer
         [JsonProperty("type")]
         public string type = "BR";
 
-        public TrainingBRMessage(int id, string guid, double time)
+        public TrainingBRMessage(int trainingId, string guid, double time)
         {
-            this.id = id;
+            this.id = trainingId;
             this.guid = guid;
             this.time = time;
         }

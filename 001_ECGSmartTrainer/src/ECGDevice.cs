@@ -9,7 +9,6 @@ using Java.Util;
 using MelraVex.Common;
 using MelraVex.MathLib;
 using MelraVex.MathLib.Filters;
-using MelraVex.Prototype.DataModel;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -198,7 +197,7 @@ namespace ECGSmartTrainer
             // link.
             if (states.Count > 4 
                 && states[states.Count-4] == (BluetoothWrapperState.DISCONNECTING) 
-                && states[states.Count-3] == (BluetoothWrapperState.DISCONNECTED) 
+                && states[states.Count-3] == (BluetoothWrapperState.IDLE) 
                 && states[states.Count-2] == (BluetoothWrapperState.CONNECTING) 
                 && states[states.Count-1] == (BluetoothWrapperState.CONNECTED))
             {
@@ -313,7 +312,7 @@ namespace ECGSmartTrainer
 
         #region Device Functions
 
-        private ECGDeviceMonitoringMode monitoringMode = ECGDeviceMonitoringMode.Normal;
+        private ECGDeviceMonitoringMode monitoringMode = ECGDeviceMonitoringMode.ECG;
         public ECGDeviceMonitoringMode MonitoringMode
         {
             get
@@ -362,7 +361,7 @@ namespace ECGSmartTrainer
         public bool SupportsMonitoringMode(ECGDeviceMonitoringMode mMode)
         {
             // Normal is always supported, even if a subclass never lists it.
-            if (mMode == ECGDeviceMonitoringMode.Normal)
+            if (mMode == ECGDeviceMonitoringMode.ECG)
                 return true;
             foreach (ECGDeviceMonitoringMode m in monitoringModes)
             {

@@ -298,7 +298,8 @@ namespace ECGSmartTrainer
         DATA_DECODED,
         STORAGE_SPACE_RAN_OUT,
         START_LOCATION_TRACKING,
-        STOP_LOCATION_TRACKING
+        STOP_LOCATION_TRACKING,
+        HEART_BEAT
     }
 
     /// <summary>

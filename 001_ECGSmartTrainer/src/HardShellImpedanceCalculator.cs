@@ -126,10 +126,10 @@ namespace ECGSmartTrainer
             }
 
             var result = new Dictionary<ECGElectrode, (double, bool)>();
-            result.Add(ECGElectrode.RA, ((double, bool))(impedance.GetByName("D1p").KOhm, impedance.GetByName("D1p").IsBroken));
-            result.Add(ECGElectrode.LA, ((double, bool))(impedance.GetByName("D1n").KOhm, impedance.GetByName("D1n").IsBroken));
-            result.Add(ECGElectrode.V1, ((double, bool))(impedance.GetByName("D2p").KOhm, impedance.GetByName("D2p").IsBroken));
-            result.Add(ECGElectrode.V2, ((double, bool))(impedance.GetByName("D2n").KOhm, impedance.GetByName("D2n").IsBroken));
+            result.Add(ECGElectrode.R, ((double, bool))(impedance.GetByName("D1p").KOhm, impedance.GetByName("D1p").IsBroken));
+            result.Add(ECGElectrode.W, ((double, bool))(impedance.GetByName("D1n").KOhm, impedance.GetByName("D1n").IsBroken));
+            result.Add(ECGElectrode.Br, ((double, bool))(impedance.GetByName("D2p").KOhm, impedance.GetByName("D2p").IsBroken));
+            result.Add(ECGElectrode.B, ((double, bool))(impedance.GetByName("D2n").KOhm, impedance.GetByName("D2n").IsBroken));
             result.Add(ECGElectrode.G, ((double, bool))(bip, bipBrok));
 
             return result;

@@ -8,7 +8,7 @@ namespace ECGSmartTrainer
         /// <summary>
         /// Keyed by electrode. Item1 is the impedance, with -2 meaning not yet read.
         /// </summary>
-        public Dictionary<ECGElectrode, (double, bool)> Data;
+        public Dictionary<ECGElectrode, (double, bool bad)> Data;
 
         public ImpedanceDataArgs(Dictionary<ECGElectrode, (double, bool)> data)
         {

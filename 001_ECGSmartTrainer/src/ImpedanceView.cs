@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using MelraVex.Prototype.DataModel;
 using System;
 using System.Linq;
 
@@ -51,13 +50,13 @@ namespace ECGSmartTrainer
         (int, int, ECGElectrode)[] pointsCR2 = new (int, int, ECGElectrode)[]
             {
                 //LL
-                (108, 122, ECGElectrode.LL),
+                (108, 122, ECGElectrode.Br),
                 //LA
-                (163, 165, ECGElectrode.LA),
+                (163, 165, ECGElectrode.W),
                 //RL
-                (131, 122, ECGElectrode.RL),
+                (131, 122, ECGElectrode.B),
                 //RA
-                (110, 163, ECGElectrode.RA),
+                (110, 163, ECGElectrode.R),
                 //GND
                 (80, 207, ECGElectrode.G)
             };
@@ -65,21 +64,21 @@ namespace ECGSmartTrainer
         (int, int, ECGElectrode)[] pointsCR2_1_Lead = new (int, int, ECGElectrode)[]
         {
                 //LL
-                (108, 122, ECGElectrode.LL),
+                (108, 122, ECGElectrode.R),
                 //LA
-                (163, 165, ECGElectrode.LA)
+                (163, 165, ECGElectrode.W)
         };
 
         (int, int, ECGElectrode)[] pointsCR2_6_Lead = new (int, int, ECGElectrode)[]
         {
                 //LA
-                (290, 396, ECGElectrode.LA),
+                (290, 396, ECGElectrode.W),
                 //V1
-                (133, 214, ECGElectrode.V1),
+                (133, 214, ECGElectrode.Br),
                 //RL
-                (124, 222, ECGElectrode.LL),
+                (124, 222, ECGElectrode.R),
                 //V2
-                (314, 214, ECGElectrode.V2),
+                (314, 214, ECGElectrode.B),
                 //RA GND
                 (160, 396, ECGElectrode.G)
             };
@@ -87,49 +86,49 @@ namespace ECGSmartTrainer
         (int, int, ECGElectrode)[] pointsPS8 = new (int, int, ECGElectrode)[]
             {
                 //LL=0,
-                (74, 115, ECGElectrode.LL),
+                (74, 115, ECGElectrode.F),
                 //LA=1,
-                (171, 115, ECGElectrode.LA),
+                (171, 115, ECGElectrode.L),
                 //RL=2,
-                (158, 214, ECGElectrode.RL),
+                (158, 214, ECGElectrode.N),
                 //RA=3,
-                (85, 214, ECGElectrode.RA),
+                (85, 214, ECGElectrode.R),
                 //V1R=4,
-                (110, 160, ECGElectrode.V1R),
+                (110, 160, ECGElectrode.C1),
                 //V1=5,
-                (129, 159, ECGElectrode.V1),
+                (129, 159, ECGElectrode.C2),
                 //V2=6,
-                (139, 167, ECGElectrode.V2),
+                (139, 167, ECGElectrode.C3),
                 //V3=7,
-                (149, 173, ECGElectrode.V3),
+                (149, 173, ECGElectrode.C4),
                 //V4=8,
-                (162, 175, ECGElectrode.V4),
+                (162, 175, ECGElectrode.C5),
                 //V5=9
-                (173, 176, ECGElectrode.V5)
+                (173, 176, ECGElectrode.C6)
             };
 
         (int, int, ECGElectrode)[] pointsPS8_6_Leads = new (int, int, ECGElectrode)[]
             {
                 //LL=0,
-                (74, 115, ECGElectrode.LL),
+                (74, 115, ECGElectrode.F),
                 //LA=1,
-                (171, 115, ECGElectrode.LA),
+                (171, 115, ECGElectrode.L),
                 //RL=2,
-                (158, 214, ECGElectrode.RL),
+                (158, 214, ECGElectrode.N),
                 //RA=3,
-                (85, 214, ECGElectrode.RA)
+                (85, 214, ECGElectrode.R)
             };
 
         (int, int, ECGElectrode)[] pointsWaistcoat = new (int, int, ECGElectrode)[]
         {
             //RL
-            (160, 233, ECGElectrode.RL),
+            (160, 233, ECGElectrode.R),
             //LL
-            (270, 330, ECGElectrode.LL),
+            (270, 330, ECGElectrode.W),
             //V1
-            (258, 230, ECGElectrode.V1),
+            (258, 230, ECGElectrode.Br),
             //V2
-            (245, 282, ECGElectrode.V2),
+            (245, 282, ECGElectrode.B),
             //RA GND
             (142, 330, ECGElectrode.G)
         };

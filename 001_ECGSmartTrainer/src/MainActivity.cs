@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
-using LocalizationResourceManager;
 using Xamarin.Essentials;
 using Android.App; 
 using Android.Runtime;
@@ -32,10 +31,8 @@ using Google.Android.Material.Navigation;
 using Android.Provider;
 
 using Newtonsoft.Json;
-using MelraVex.MathLib.Filters.Butterworth;
 using System.IO;
 using Newtonsoft.Json.Linq;
-using MelraVex.DalvaLix.FIR;
 using MelraVex.Components.Converters.EdfClasses;
 using MelraVex.DataMgr.FileClasses;
 
@@ -47,12 +44,6 @@ using DateFormat = Android.Text.Format.DateFormat;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using Android.Bluetooth;
-using ECGSmartTrainer.Classes.Helpers;
-using ECGSmartTrainer.Classes.DB;
-using ECGSmartTrainer.Classes.Services;
-using ECGSmartTrainer.Fragments;
-using ECGSmartTrainer.Classes;
-using ECGSmartTrainer.Classes.Utilities;
 
 namespace ECGSmartTrainer
 {
@@ -118,7 +109,7 @@ namespace ECGSmartTrainer
 
             IsPlayServicesAvailable();
             CreateNotificationChannel();
-            AlarmReceiver.ScheduleAlarms(this, renew: false);
+            AlarmReceiver.ScheduleAlarms(this, debug: false);
 
             SetContentView(Resource.Layout.activity_main);
 
@@ -407,7 +398,7 @@ namespace ECGSmartTrainer
                 case CourseLinkStatus.Linked:
                     homeItem.SetEnabled(true);
                     courseItem.SetEnabled(true);
-                    bool showChat = Classes.Course.ServerApiVersion >= 5;
+                    bool showChat = Course.ServerApiVersion >= 5;
                     chatItem.SetEnabled(showChat);
                     chatItem.SetVisible(showChat);
                     break;

@@ -6,7 +6,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.Core.App;
 using AndroidX.Lifecycle;
 
-using FirebaseCloudMessagingPushNotifications;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +14,6 @@ using Firebase.Messaging;
 using Xamarin.Essentials;
 
 using Newtonsoft.Json.Linq;
-using ECGSmartTrainer.Entities;
 using System;
 
 namespace ECGSmartTrainer

@@ -341,7 +341,7 @@ namespace ECGSmartTrainer
         public static async Task<ChangesetCheckResult> CheckUploadedChangesets(Context Context)
         {
 
-            List<string> changesetIds = Repository.GetChangesetIds();
+            List<int> changesetIds = Repository.GetChangesetIds();
             if (changesetIds.Count > 0)
             {
                 var tcs = new TaskCompletionSource<ChangesetCheckResult>();

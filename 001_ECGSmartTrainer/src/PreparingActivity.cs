@@ -95,7 +95,7 @@ namespace ECGSmartTrainer
         {
             // This calls OnResume's base rather than OnStart's, so base.OnStart is never invoked
             // from here.
-            base.OnResume();
+            base.OnStart();
 
             // Handlers are added here and removed in OnStop; keep the two lists in step or a
             // stopped activity keeps receiving service events.
@@ -203,7 +203,7 @@ namespace ECGSmartTrainer
 
             // A freshly started service reporting NONE means it is idle; connecting is deferred
             // 250 ms on a pool thread.
-            if (oldState == BluetoothDataServiceState.JUST_STARTED && newState == BluetoothDataServiceState.NONE)
+            if (oldState == BluetoothDataServiceState.JUST_STARTED && newState == BluetoothDataServiceState.IDLE)
             {
                 Task.Delay(250).ContinueWith(t => Connect());
             }
@@ -218,7 +218,7 @@ namespace ECGSmartTrainer
                 // impedance data start flowing.
                 bluetoothDataServiceConnection?.RunCommand(BluetoothDataServiceCommand.START_PREPARING);
             }
-            else if (oldState == BluetoothDataServiceState.CONNECTING && newState == BluetoothDataServiceState.NONE
+            else if (oldState == BluetoothDataServiceState.CONNECTING && newState == BluetoothDataServiceState.IDLE
         || newState == BluetoothDataServiceState.DISCONNECTED)
             {
                 DeviceConnected = false;

@@ -237,7 +237,7 @@ namespace ECGSmartTrainer
 
             IsGreenOk = true;
             // An RA reading that is missing leaves IsGreenOk true; only a bad RA clears it.
-            if (impedanceData.Data.ContainsKey(ECGElectrode.RA) && impedanceData.Data[ECGElectrode.RA].bad)
+            if (impedanceData.Data.ContainsKey(ECGElectrode.G) && impedanceData.Data[ECGElectrode.G].bad)
                 IsGreenOk = false;
 
             if (!IsImpedanceOk)

@@ -1,4 +1,3 @@
-using MelraVex.Common.Utils;
 using System.Collections.Generic;
 
 namespace ECGSmartTrainer

@@ -15,7 +15,7 @@ namespace ECGSmartTrainer {
 			}
 		}
 		
-		public class Xml {
+		public partial class Xml {
 			public const int file_path = 2132017152;
 			
 			public const int image_share_filepaths = 2132017153;

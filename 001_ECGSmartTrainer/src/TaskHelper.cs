@@ -256,7 +256,7 @@ namespace ECGSmartTrainer
                 {
                     // Listeners receive every response, including non-success ones, and judge the
                     // status code themselves.
-                    HttpResponseMessage response = await WebHelper.MakePostRequest(messageURL, contentString, true, cts.Token, HR_THROTTLE_TIMEOUT);                    
+                    HttpResponseMessage response = await WebHelper.MakePostRequest(messageURL, contentString, true, cts.Token, HR_THROTTLE_TIMEOUT, null);                    
                     OnOnlineResult?.Invoke(response, contentString);
 
                     var statusCode = response.StatusCode;

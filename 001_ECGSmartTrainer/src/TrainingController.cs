@@ -12,12 +12,12 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using FlatBuffers;
+using Google.FlatBuffers;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using MelraVex.Curves;
+using ECGSmartTrainer.Curves;
 using MelraVex.DalvaLix.AnalysisOfECGEpisodes;
 using MelraVex.DalvaLix.PneumoDetector;
 using MelraVex.DalvaLix.StepCountAnalysis;
@@ -1288,7 +1288,7 @@ namespace ECGSmartTrainer
                 return;
 
             // true opens an electrode break episode and false closes it.
-            ECGPointType pointType = (state == true) ? ECGPointType.BeginFixation : ECGPointType.EndFixation;
+            ECGPointType pointType = (state == true) ? ECGPointType.Start : ECGPointType.End;
 
             ECGEpisodeListItem item = new ECGEpisodeListItem
             {
@@ -1539,7 +1539,7 @@ namespace ECGSmartTrainer
                 if (IsRedEvent(episodeArgs))
                 {
                     _lastRedEventDateTime = DateTime.Now;
-                    _notificator.ProcessEvent(time, TrainingEvent.EPISODE_DETECTED, MelraVex.DalvaLix.AnalysisOfECGEpisodes.EventsLocalization.Localization[episodeArgs.EpisodeType.ToString()]);
+                    _notificator.ProcessEvent(time, TrainingEvent.EPISODE_DETECTED, EventsLocalization.Localization[episodeArgs.EpisodeType.ToString()]);
                     CallDeviceVibrationHeigh();
 
                     if (Course.IsSoundEnabled())
@@ -1554,7 +1554,7 @@ namespace ECGSmartTrainer
             _edfObject.AddEpisodePoint(episodeArgs, time);
 
             if (_useOnlineSync)
-                await _taskHelper.SendTrainingEpisodeAsync(_training, episodeArgs.Time, episodeArgs.EpisodeType, episodeArgs.PointType, episodeArgs.MomentType, _episodeCounter);
+                await _taskHelper.SendTrainingEpisodeAsync(_training, episodeArgs.Time, episodeArgs.EpisodeType, episodeArgs.PointType, episodeArgs.MomentType, _episodeCounter, null);
             _episodeCounter++;
 
         }

@@ -17,7 +17,7 @@ using AndroidX.Fragment.App;
 using Google.Android.Material.Dialog;
 using Google.Android.Material.Tabs;
 using Microcharts;
-using MelraVex.Curves;
+using ECGSmartTrainer.Curves;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;

@@ -8,8 +8,8 @@ using Android.Views;
 using Android.Widget;
 using Java.Lang;
 using System.Linq;
-using CurveSet = MelraVex.Curves.CurveSet;
-using IBaseCurve = MelraVex.Curves.IBaseCurve;
+using CurveSet = ECGSmartTrainer.Curves.CurveSet;
+using IBaseCurve = ECGSmartTrainer.Curves.IBaseCurve;
 
 namespace ECGSmartTrainer.Curves
 {
