@@ -14,7 +14,8 @@ namespace ECGSmartTrainer
     /// channels of a session. Data from the recorder is queued and analysed on a worker thread in
     /// arrival order; events are raised on that thread. Heart rate is worked out from the QRS
     /// complexes over the last HR_WINDOW seconds; every mark found is added to the episode storage
-    /// before EpisodeDetected is raised. Times are seconds of analysed signal.
+    /// before EpisodeDetected is raised. Times are seconds of analysed signal. The library works
+    /// in volts, so leads in mV are scaled down before they are analysed.
     /// </summary>
     public class ECGAnalyzer
     {
@@ -47,6 +48,7 @@ namespace ECGSmartTrainer
         private readonly ECGEventAnalyzer analyzer;
         private readonly int firstChannel;
         private readonly int leadsCount;
+        private readonly float[] toVolts;
 
         private readonly HRData hrData = new HRData();
         private readonly object hrLock = new object();
@@ -84,10 +86,12 @@ namespace ECGSmartTrainer
             leadsCount = Math.Max(0, Math.Min(ecgChannelsCount, curves.Count - firstChannel));
 
             decimal[] stWeights = new decimal[leadsCount];
+            toVolts = new float[leadsCount];
             for (int i = 0; i < leadsCount; i++)
             {
-                CurveType type = curves[firstChannel + i].Type;
-                stWeights[i] = calcST && (type == CurveType.Dii || type == CurveType.Filtered_ECG_Curve) ? 1 : 0;
+                Curve curve = curves[firstChannel + i];
+                stWeights[i] = calcST && (curve.Type == CurveType.Dii || curve.Type == CurveType.Filtered_ECG_Curve) ? 1 : 0;
+                toVolts[i] = curve.Units == CurveUnits.CURVE_YUNITS_MV ? 0.001f : 1f;
             }
 
             analyzer = new ECGEventAnalyzer(stWeights, samplingRate, calcArrhythmias);
@@ -162,7 +166,12 @@ namespace ECGSmartTrainer
                 return;
             float[][] leads = new float[leadsCount][];
             for (int i = 0; i < leadsCount; i++)
-                leads[i] = data[firstChannel + i];
+            {
+                float[] lead = data[firstChannel + i];
+                leads[i] = new float[lead.Length];
+                for (int j = 0; j < lead.Length; j++)
+                    leads[i][j] = lead[j] * toVolts[i];
+            }
 
             Stopwatch sw = Stopwatch.StartNew();
             analyzer.Analyze(leads, leads[0].Length);

@@ -311,6 +311,12 @@ namespace AndroidX.Fragment.App
 
         internal void Execute(List<KeyValuePair<int, Fragment>> replaces, bool toBackStack, string name)
         {
+            // A child manager whose fragment's view has gone drops its pending work; the fragment
+            // commits again when its view is made anew.
+            if (parent != null && parent.View == null)
+            {
+                return;
+            }
             List<Op> ops = new List<Op>();
             foreach (var pair in replaces)
             {
