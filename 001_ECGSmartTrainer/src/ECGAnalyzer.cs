@@ -59,7 +59,12 @@ namespace ECGSmartTrainer
         /// </summary>
         private int firstQrsAfterGap;
 
-        private BlockingCollection<Action> queue;
+        /// <summary>
+        /// Work for the worker thread. Data queued before Start waits for it; nothing is queued
+        /// after Stop.
+        /// </summary>
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly object queueLock = new object();
         private Thread worker;
 
         public int? LastHR { get; private set; }
@@ -103,7 +108,6 @@ namespace ECGSmartTrainer
 
         public void Start()
         {
-            queue = new BlockingCollection<Action>();
             worker = new Thread(() =>
             {
                 foreach (Action action in queue.GetConsumingEnumerable())
@@ -127,10 +131,11 @@ namespace ECGSmartTrainer
         /// </summary>
         public void Stop()
         {
-            if (worker == null)
-                return;
-            queue.CompleteAdding();
-            worker.Join();
+            lock (queueLock)
+            {
+                queue.CompleteAdding();
+            }
+            worker?.Join();
             worker = null;
         }
 
@@ -139,7 +144,16 @@ namespace ECGSmartTrainer
         /// </summary>
         public void Device_onDataParsed(float[][] data)
         {
-            queue?.Add(() => AnalyseData(data));
+            Enqueue(() => AnalyseData(data));
+        }
+
+        private void Enqueue(Action action)
+        {
+            lock (queueLock)
+            {
+                if (!queue.IsAddingCompleted)
+                    queue.Add(action);
+            }
         }
 
         /// <summary>
@@ -147,7 +161,7 @@ namespace ECGSmartTrainer
         /// </summary>
         public void Skip(int count)
         {
-            queue?.Add(() =>
+            Enqueue(() =>
             {
                 analyzer.Skip(count);
                 lock (hrLock)

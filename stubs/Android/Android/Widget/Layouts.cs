@@ -184,7 +184,12 @@ namespace Android.Widget
         public abstract Java.Lang.Object GetItem(int position);
     }
 
-    public class ArrayAdapter<T> : BaseAdapter
+    internal interface IItemText
+    {
+        string ItemText(int position);
+    }
+
+    public class ArrayAdapter<T> : BaseAdapter, IItemText
     {
         private readonly List<T> items;
 
@@ -203,7 +208,7 @@ namespace Android.Widget
             return items[position] as Java.Lang.Object;
         }
 
-        internal string ItemText(int position)
+        string IItemText.ItemText(int position)
         {
             return items[position]?.ToString();
         }
@@ -231,7 +236,7 @@ namespace Android.Widget
                 for (int i = 0; value != null && i < value.Count; i++)
                 {
                     TextView item = new TextView(Context);
-                    item.Text = value.GetItem(i)?.ToString() ?? string.Empty;
+                    item.Text = (value as IItemText)?.ItemText(i) ?? value.GetItem(i)?.ToString() ?? string.Empty;
                     AddView(item);
                 }
             }
