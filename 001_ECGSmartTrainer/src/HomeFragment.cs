@@ -103,8 +103,13 @@ namespace ECGSmartTrainer
             else
                 training = Course.CreateNewTraining(cs, true);
 
+            // Deleting the temporary trainings can take away the session the buttons were
+            // shown for; the buttons then show what is left.
             if (training == null)
+            {
+                UpdateView();
                 return;
+            }
 
             // CreateNewSmwt and the type change leave their changes unsaved.
             Repository.SaveTraining(training);

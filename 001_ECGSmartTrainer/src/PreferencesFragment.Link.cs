@@ -17,6 +17,8 @@ namespace ECGSmartTrainer
         /// </summary>
         private async void SendLinkPincodeAsync(string pincode, string APIKey)
         {
+            // The user may leave the settings tab while the course downloads; the activity stays.
+            MainActivity activity = Activity as MainActivity;
             if (APIKey == null)
             {
                 JObject body = new JObject();
@@ -67,9 +69,10 @@ namespace ECGSmartTrainer
                 await SendBondedDevice();
             }
 
-            UpdateLinkSection();
-            (Activity as MainActivity).UpdateNavigation();
-            (Activity as MainActivity).UpdateNavSwitch();
+            if (IsAdded)
+                UpdateLinkSection();
+            activity?.UpdateNavigation();
+            activity?.UpdateNavSwitch();
         }
     }
 }

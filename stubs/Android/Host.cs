@@ -174,7 +174,22 @@ namespace Android.App
                     Records.Add("notification " + key + ": " + notification);
                 }
                 Notifications[key] = notification.ToString();
+                shownNotifications[key] = notification;
             }
+        }
+
+        private static readonly Dictionary<string, Notification> shownNotifications = new Dictionary<string, Notification>();
+
+        /// <summary>Taps a shown notification (by its key in Notifications): its content intent is sent.</summary>
+        public static void TapNotification(string key)
+        {
+            Notification notification;
+            lock (gate)
+            {
+                notification = Notifications.ContainsKey(key) ? shownNotifications[key] : throw new InvalidOperationException("No notification " + key);
+            }
+            notification.ContentIntent?.Send();
+            Pump();
         }
 
         internal static void CancelNotification(string key)
@@ -372,17 +387,20 @@ namespace Android.App
                     activities.Remove(activity);
                 }
                 Record("activity finished: " + activity.GetType().Name);
+                // As on Android: the activity below is started, then gets the result, then is
+                // resumed, unless it finished itself in OnActivityResult.
+                Activity next = CurrentActivity;
+                bool showNext = wasTop && next != null && next.State != Activity.Stage.Resumed;
+                if (showNext && next.State == Activity.Stage.Stopped)
+                {
+                    next.PerformStart(true);
+                }
                 if (activity.ResultTarget != null && activity.RequestCode >= 0)
                 {
                     activity.ResultTarget(activity.RequestCode, activity.ResultCode, activity.ResultData);
                 }
-                Activity next = CurrentActivity;
-                if (wasTop && next != null && next.State != Activity.Stage.Resumed)
+                if (showNext && !next.IsFinishing && next.State != Activity.Stage.Resumed)
                 {
-                    if (next.State == Activity.Stage.Stopped)
-                    {
-                        next.PerformStart(true);
-                    }
                     next.PerformResume();
                 }
                 Destroy(activity);
@@ -414,6 +432,14 @@ namespace Android.App
         {
             Post(() =>
             {
+                // An activity that is gone is not made again, as on Android.
+                lock (gate)
+                {
+                    if (!activities.Contains(activity))
+                    {
+                        return;
+                    }
+                }
                 Bundle state = activity.PerformSaveInstanceState();
                 Activity created = (Activity)Activator.CreateInstance(activity.GetType(), true);
                 created.Intent = activity.Intent;
@@ -533,6 +559,8 @@ namespace Android.App
                 services.Remove(record.Service.GetType());
             }
             record.Service.OnDestroy();
+            // A destroyed service's foreground notification goes with it.
+            record.Service.StopForeground(StopForegroundFlags.Remove);
         }
 
         // ---- broadcasts ----
@@ -593,6 +621,24 @@ namespace Android.App
                 && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null
                 && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null) != null
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)));
+        }
+
+        /// <summary>Permissions the user refuses: not granted, and refused when the app asks.</summary>
+        public static readonly HashSet<string> RefusedPermissions = new HashSet<string>();
+
+        internal static bool IsRefused(string permission)
+        {
+            lock (gate)
+            {
+                return RefusedPermissions.Contains(permission);
+            }
+        }
+
+        /// <summary>The phone's network comes or goes; the app's network callbacks hear of it.</summary>
+        public static void SetNetworkConnected(bool connected)
+        {
+            Android.Net.ConnectivityManager.SetConnected(connected);
+            Pump();
         }
 
         /// <summary>Fires every alarm the app has set, as the alarm clock would.</summary>
@@ -703,6 +749,21 @@ namespace Android.App
             }
             Pump();
             delivery.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Firebase hands the app a new registration token, on a worker thread, and this waits for it.</summary>
+        public static void DeliverNewToken(string token)
+        {
+            System.Type type = LoadableTypes(AppAssembly).First(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && !t.IsAbstract);
+            Pump();
+            var service = (Firebase.Messaging.FirebaseMessagingService)GetService(type, true).Service;
+            System.Threading.Tasks.Task delivery = System.Threading.Tasks.Task.Run(() => service.OnNewToken(token));
+            while (!delivery.IsCompleted)
+            {
+                Pump();
+                Thread.Sleep(5);
+            }
+            Pump();
         }
 
         // ---- dialogs ----
@@ -909,7 +970,8 @@ namespace Android.App
             root.CollectOfType(tabBars);
             foreach (var tabs in tabBars)
             {
-                int index = tabs.Tabs.FindIndex(t => string.Equals(t.Text, idNameOrTitle, StringComparison.OrdinalIgnoreCase));
+                // A tab without a title is named by its position, as the screen shows it.
+                int index = tabs.Tabs.FindIndex(t => string.Equals(t.Text ?? tabs.Tabs.IndexOf(t).ToString(), idNameOrTitle, StringComparison.OrdinalIgnoreCase));
                 if (index >= 0 && tabs.Pager != null)
                 {
                     tabs.Pager.SetCurrentItem(index, true);

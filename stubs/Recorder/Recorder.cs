@@ -26,9 +26,9 @@ namespace RecorderStandIn
 
         public static void RegisterWithHost()
         {
-            RecorderSettings settings = RecorderSettings.FromEnvironment();
-            Host.AddBluetoothDevice(HardShellName, HardShellAddress, () => Connect(new HardShellDevice(settings, "00012345")));
-            Host.AddBluetoothDevice(PolySpectrumName, PolySpectrumAddress, () => Connect(new PolySpectrumDevice(settings)));
+            // The settings are read at each connection, so a change of the environment reaches the next one.
+            Host.AddBluetoothDevice(HardShellName, HardShellAddress, () => Connect(new HardShellDevice(RecorderSettings.FromEnvironment(), "00012345")));
+            Host.AddBluetoothDevice(PolySpectrumName, PolySpectrumAddress, () => Connect(new PolySpectrumDevice(RecorderSettings.FromEnvironment())));
         }
 
         private static Stream Connect(RecorderDevice device)

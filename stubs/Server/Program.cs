@@ -399,6 +399,11 @@ namespace CourseServer
                 }
             });
 
+            // What the phone sent live, as the clinic's monitor reads it: the events and the ECG
+            // packages' header fields, optionally of one session (?tr_id=).
+            app.MapGet("/api/mobile-events", (HttpRequest request) => Received(request, "events"));
+            app.MapGet("/api/mobile-ecg", (HttpRequest request) => Received(request, "ecg_packages"));
+
             // ---- EDF uploads ----
 
             // Multipart, part "ecg" (its file name is the phone's path). Answers 200 {"filename"}.
@@ -542,6 +547,24 @@ namespace CourseServer
                     return PatchMessages(ids, body);
                 }
             });
+        }
+
+        private static IResult Received(HttpRequest request, string list)
+        {
+            lock (gate)
+            {
+                var refused = CheckAuth(request);
+                if (refused != null)
+                    return refused;
+                string trainingId = request.Query["tr_id"];
+                var result = new JsonArray();
+                foreach (JsonObject item in List(list).OfType<JsonObject>())
+                {
+                    if (string.IsNullOrEmpty(trainingId) || item["tr_id"]?.ToJsonString() == trainingId)
+                        result.Add(item.DeepClone());
+                }
+                return Json(result);
+            }
         }
 
         private static IResult PatchMessages(IEnumerable<int> ids, JsonObject body)

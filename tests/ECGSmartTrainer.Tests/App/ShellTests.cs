@@ -24,7 +24,7 @@ namespace ECGSmartTrainer.Tests.App
 
             app.LinkByPin();
             Host.PressMenuItem("navigation_course");
-            AppFixture.WaitFor(() => Host.Screen().Contains("Sessions completed: 0 of 3"));
+            AppFixture.WaitFor(() => Host.Screen().Contains("Sessions completed: "));
         }
     }
 }

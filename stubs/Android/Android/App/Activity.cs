@@ -1,5 +1,6 @@
 // Stand-in for the Android host: Android.App.Activity, whose lifecycle the host runs.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -122,7 +123,7 @@ namespace Android.App
 
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            Permission[] granted = new Permission[permissions.Length];
+            Permission[] granted = permissions.Select(p => Host.IsRefused(p) ? Permission.Denied : Permission.Granted).ToArray();
             Host.Post(() => OnRequestPermissionsResult(requestCode, permissions, granted), 0);
         }
 

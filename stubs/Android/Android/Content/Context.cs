@@ -88,7 +88,7 @@ namespace Android.Content
 
         public virtual Permission CheckSelfPermission(string permission)
         {
-            return Permission.Granted;
+            return Host.IsRefused(permission) ? Permission.Denied : Permission.Granted;
         }
 
         public virtual void StartActivity(Intent intent)

@@ -1,4 +1,5 @@
-// Stand-in for the Android host: connectivity; the network is always there.
+// Stand-in for the Android host: connectivity; the network is there unless the host takes it away.
+using System.Collections.Generic;
 using Android.App;
 
 namespace Android.Net
@@ -66,9 +67,11 @@ namespace Android.Net
 
     public class NetworkInfo : Java.Lang.Object
     {
+        internal static bool Connected = true;
+
         public bool IsConnected
         {
-            get { return true; }
+            get { return Connected; }
         }
     }
 
@@ -79,9 +82,40 @@ namespace Android.Net
             get { return new NetworkInfo(); }
         }
 
+        private static readonly List<NetworkCallback> callbacks = new List<NetworkCallback>();
+
         public void RequestNetwork(NetworkRequest request, NetworkCallback networkCallback)
         {
-            Host.Post(() => networkCallback.OnAvailable(new Network()), 0);
+            lock (callbacks)
+            {
+                callbacks.Add(networkCallback);
+            }
+            if (NetworkInfo.Connected)
+            {
+                Host.Post(() => networkCallback.OnAvailable(new Network()), 0);
+            }
+        }
+
+        /// <summary>The network comes or goes: every callback the app requested hears of it.</summary>
+        internal static void SetConnected(bool connected)
+        {
+            NetworkInfo.Connected = connected;
+            List<NetworkCallback> targets;
+            lock (callbacks)
+            {
+                targets = new List<NetworkCallback>(callbacks);
+            }
+            foreach (NetworkCallback callback in targets)
+            {
+                if (connected)
+                {
+                    Host.Post(() => callback.OnAvailable(new Network()), 0);
+                }
+                else
+                {
+                    Host.Post(() => callback.OnLost(new Network()), 0);
+                }
+            }
         }
 
         public class NetworkCallback : Java.Lang.Object

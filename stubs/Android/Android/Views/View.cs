@@ -117,15 +117,7 @@ namespace Android.Views
 
         public event EventHandler Click;
 
-        public event EventHandler<LongClickEventArgs> LongClick
-        {
-            add
-            {
-            }
-            remove
-            {
-            }
-        }
+        public event EventHandler<LongClickEventArgs> LongClick;
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
@@ -156,6 +148,17 @@ namespace Android.Views
                 return false;
             }
             Click(this, EventArgs.Empty);
+            return true;
+        }
+
+        /// <summary>A long press: what a test does with a view it found.</summary>
+        public bool PerformLongClick()
+        {
+            if (!Enabled || LongClick == null)
+            {
+                return false;
+            }
+            LongClick(this, new LongClickEventArgs(true));
             return true;
         }
 

@@ -118,7 +118,7 @@ namespace AndroidX.Fragment.App
 
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            Permission[] granted = new Permission[permissions.Length];
+            Permission[] granted = permissions.Select(p => Host.IsRefused(p) ? Permission.Denied : Permission.Granted).ToArray();
             Host.Post(() => OnRequestPermissionsResult(requestCode, permissions, granted), 0);
         }
 
@@ -306,7 +306,9 @@ namespace AndroidX.Fragment.App
                     }
                 }
             }
-            BackStackChanged?.Invoke(this, EventArgs.Empty);
+            // As on Android, listeners hear of the pop after the transactions pending with it
+            // (a pop and a new tab committed together report the stack with the new tab on it).
+            Host.Post(() => BackStackChanged?.Invoke(this, EventArgs.Empty), 0);
         }
 
         internal void Execute(List<KeyValuePair<int, Fragment>> replaces, bool toBackStack, string name)
