@@ -58,6 +58,9 @@ namespace Android.App
 
         public static string VersionName { get; set; } = "1.0";
 
+        /// <summary>The phone's free storage, when a caller sets it; otherwise the disk's.</summary>
+        public static long? FreeStorageBytes { get; set; }
+
         /// <summary>The folder for preferences and files: ECG_DATA_DIR, or ./data.</summary>
         public static string DataDir
         {

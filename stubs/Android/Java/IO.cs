@@ -37,7 +37,7 @@ namespace Java.IO
 
         public long UsableSpace
         {
-            get { return new System.IO.DriveInfo(System.IO.Path.GetFullPath(Path)).AvailableFreeSpace; }
+            get { return Android.App.Host.FreeStorageBytes ?? new System.IO.DriveInfo(System.IO.Path.GetFullPath(Path)).AvailableFreeSpace; }
         }
 
         public bool Exists()

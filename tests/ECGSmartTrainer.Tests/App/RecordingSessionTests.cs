@@ -237,6 +237,7 @@ namespace ECGSmartTrainer.Tests.App
             {
                 RecordingKit.StartPreparing();
                 RecordingKit.StartRecording();
+                RecordingKit.Until(() => RecordingKit.Text("textViewHR") == "75", 15000);
                 bool before = Course.IsSoundEnabled();
                 Host.Tap("soundsBtn");
                 Assert.Equal(!before, Course.IsSoundEnabled());
@@ -305,6 +306,31 @@ namespace ECGSmartTrainer.Tests.App
                 string screen = Host.Screen();
                 Assert.Equal(new[] { header }, headers.Where(h => screen.Contains("#" + h + "\n")));
                 RecordingKit.StopAndFinish();
+            }
+        }
+
+        /// <summary>D16: when the phone's storage runs short during a session, the session stops and is finished as usual.</summary>
+        [Fact]
+        public void SessionStopsWhenStorageRunsShort()
+        {
+            using var leaving = new Leaving();
+            RecordingKit.SelectRecorder(app, RecordingKit.CR2);
+            using (new RecorderInput(RecorderInput.Ecg(75)))
+            {
+                RecordingKit.StartPreparing();
+                RecordingKit.StartRecording();
+                RecordingKit.Until(() => RecordingKit.Text("textViewHR") == "75", 15000);
+                try
+                {
+                    Host.FreeStorageBytes = 1000000;
+                    AppFixture.WaitFor(() => !(Host.CurrentActivity is TrainingActivity), 15000);
+                }
+                finally
+                {
+                    Host.FreeStorageBytes = null;
+                }
+                Assert.False(Host.Notifications.ContainsKey("31716"));
+                Assert.Equal(TrainingStatus.Completed, RecordingKit.LastSession().Status);
             }
         }
 
