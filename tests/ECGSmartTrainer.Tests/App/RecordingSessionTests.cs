@@ -419,5 +419,25 @@ namespace ECGSmartTrainer.Tests.App
             Assert.NotEmpty(rates);
             Assert.All(rates, r => Assert.InRange(r, 110, 130));
         }
+
+        /// <summary>D14: lying down after standing is marked as a pose change in the session's EDF file.</summary>
+        [Fact]
+        public void LyingDownIsMarkedAsAPoseChange()
+        {
+            using var leaving = new Leaving();
+            RecordingKit.SelectRecorder(app, RecordingKit.CR2);
+            // 10 s upright (gravity on Z), then 10 s lying (gravity on X).
+            double[][] rows = RecorderInput.Ecg(75, 20).Select((r, i) => i < 2500 ? r : new[] { r[0], r[1], 1, 0, 0 }).ToArray();
+            using (new RecorderInput(rows))
+            {
+                RecordingKit.StartPreparing();
+                RecordingKit.StartRecording();
+                RecordingKit.Until(() => RecordingKit.Text("textViewHR") == "75", 15000);
+                Host.Wait(20000);
+                RecordingKit.StopAndFinish();
+            }
+            var notes = EDFFile.Load(RecordingKit.LastSession().Filename).Annotations.Select(a => a.Text).ToList();
+            Assert.Contains("POSE Horizontal", notes);
+        }
     }
 }
