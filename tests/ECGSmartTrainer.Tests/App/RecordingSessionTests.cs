@@ -334,6 +334,26 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
+        /// <summary>G7: when the session's planned time is up, the service's notification says so.</summary>
+        [Fact]
+        public void ReachedTimeLimitIsNotified()
+        {
+            using var leaving = new Leaving();
+            RecordingKit.SelectRecorder(app, RecordingKit.CR2);
+            Training today = HomeKit.PlannedToday();
+            CourseSyncTests.ServerChange(app, today.TrainingId, new JsonObject { ["duration"] = 1 });
+            RecordingKit.Tab("navigation_course");
+            Host.Tap("swipeRefresh");
+            AppFixture.WaitFor(() => Repository.GetTrainings().Single(t => t.Id == today.Id).Duration == 1);
+            using (new RecorderInput(RecorderInput.Ecg(75)))
+            {
+                RecordingKit.StartPreparing();
+                RecordingKit.StartRecording();
+                AppFixture.WaitFor(() => Host.Notifications.Keys.Any(k => k.Contains("time_limit_reached")), 90000);
+                RecordingKit.StopAndFinish();
+            }
+        }
+
         /// <summary>D13: with location sharing on, the fixes of the phone's GPS make the session's route and distance.</summary>
         [Fact]
         public void SessionTracksTheRoute()
