@@ -14,66 +14,6 @@ namespace ECGSmartTrainer.Tests.App
     /// <summary>Small steps shared by the Home* tests.</summary>
     internal static class HomeKit
     {
-        /// <summary>Closes what is open above MainActivity and returns to the home tab.</summary>
-        public static void GoHome()
-        {
-            for (int i = 0; i < 5 && !(Host.CurrentActivity is MainActivity); i++)
-            {
-                Host.Back();
-                Host.Wait(100);
-            }
-            Host.PressMenuItem("navigation_home");
-            Host.Wait(100);
-        }
-
-        /// <summary>Waits as AppFixture.WaitFor does; a view or screen that is not there yet counts as false.</summary>
-        public static void Until(Func<bool> condition, int millis = 10000)
-        {
-            AppFixture.WaitFor(() =>
-            {
-                try
-                {
-                    return condition();
-                }
-                catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is NullReferenceException)
-                {
-                    return false;
-                }
-            }, millis);
-        }
-
-        /// <summary>Settings, ECG recorder, the paired recorder of that name; back on the home tab.</summary>
-        public static void SelectRecorder(string name)
-        {
-            OpenSettings();
-            Host.Tap("selected_device");
-            AppFixture.WaitFor(() => Host.CurrentActivity is DeviceListActivity);
-            string[] items = ScreenLines().SkipWhile(l => !l.StartsWith("ListView #paired_devices")).Skip(1)
-                .TakeWhile(l => l.StartsWith("TextView \"")).ToArray();
-            Host.Tap("paired_devices[" + Array.FindIndex(items, l => l.Contains(name)) + "]");
-            AppFixture.WaitFor(() => Host.CurrentActivity is MainActivity);
-            GoHome();
-        }
-
-        /// <summary>A running session is stopped and its closing screens answered, back to the home tab.</summary>
-        public static void StopSession()
-        {
-            if (Host.CurrentActivity is TrainingActivity)
-            {
-                Host.Tap("buttonStopTraining");
-                Host.PressDialogButton("positive");
-                AppFixture.WaitFor(() => Host.CurrentActivity is TrainingFinishedActivity, 15000);
-                Host.Tap("btnOk");
-                AppFixture.WaitFor(() => Host.CurrentActivity is BorgScaleActivity || Host.CurrentActivity is MainActivity);
-                if (Host.CurrentActivity is BorgScaleActivity)
-                {
-                    Host.Tap("textView14");
-                    Host.Tap("btnOK");
-                }
-            }
-            GoHome();
-        }
-
         /// <summary>The screen's lines, trimmed.</summary>
         public static string[] ScreenLines()
         {
@@ -90,18 +30,6 @@ namespace ECGSmartTrainer.Tests.App
         {
             Host.PressMenuItem("navigation_settings");
             AppFixture.WaitFor(() => Host.Screen().Contains("key=enable_ext_settings"));
-        }
-
-        /// <summary>Opens the extended settings with the password the app compares with (PreferencesFragment.OpenExtendedSettings).</summary>
-        public static void OpenExtendedSettings()
-        {
-            OpenSettings();
-            Host.Tap("enable_ext_settings");
-            // The dialog brings up the keyboard 200 ms after it opens.
-            Host.Wait(300);
-            Host.Type("eEnteredPassword", "EXT_SETTINGS_PASSWORD_PLACEHOLDER");
-            Host.Tap("eOKButton");
-            AppFixture.WaitFor(() => Host.Screen().Contains("key=set_default"));
         }
 
         /// <summary>
@@ -130,7 +58,7 @@ namespace ECGSmartTrainer.Tests.App
             });
             Host.PressMenuItem("navigation_course");
             AppFixture.WaitFor(() => Course.SessionPlannedForToday() != null);
-            GoHome();
+            CourseKit.GoHome();
             return Course.SessionPlannedForToday();
         }
 
@@ -168,9 +96,9 @@ namespace ECGSmartTrainer.Tests.App
         public static void Relink(AppFixture app)
         {
             Preferences.Set(AppFixture.AppString(Resource.String.pref_serveraddress), app.ServerUrl);
-            GoHome();
+            CourseKit.GoHome();
             app.LinkByPin();
-            GoHome();
+            CourseKit.GoHome();
         }
 
         /// <summary>An EDF record of lead II in mV at 250 Hz, written with the EDF writer the app uses.</summary>

@@ -30,7 +30,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("TextView #tvStatusOffline \"Offline\" [gone]", lines);
             Assert.Contains("Preference key=unlink_course \"Unlink the course\"", lines);
 
-            HomeKit.GoHome();
+            CourseKit.GoHome();
         }
 
         [Fact]
@@ -54,7 +54,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("TextView #tvStatusOffline \"Offline\" [gone]", back);
             Assert.Contains("Preference key=course \"Course — 17\"", back);
 
-            HomeKit.GoHome();
+            CourseKit.GoHome();
         }
 
         [Fact]
@@ -74,7 +74,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("LinearLayout #linSeparator [gone]", HomeKit.ScreenLines());
             Assert.False(Preferences.Get(AppFixture.AppString(Resource.String.extPrefKey), false));
 
-            HomeKit.GoHome();
+            CourseKit.GoHome();
         }
 
         [Fact]
@@ -85,7 +85,7 @@ namespace ECGSmartTrainer.Tests.App
             string other = app.ServerUrl.Replace("127.0.0.1", "localhost");
             try
             {
-                HomeKit.OpenExtendedSettings();
+                RecordingKit.OpenExtendedSettings();
                 Host.Type("server_address", other);
 
                 Assert.Equal(other, Preferences.Get(AppFixture.AppString(Resource.String.pref_serveraddress), ""));
@@ -108,7 +108,7 @@ namespace ECGSmartTrainer.Tests.App
             HomeKit.WaitForUploads();
             try
             {
-                HomeKit.OpenExtendedSettings();
+                RecordingKit.OpenExtendedSettings();
                 Host.Tap("autoupdate_course");
                 Host.Tap("set_default");
                 Assert.Contains("== dialog", Host.Screen());
@@ -141,7 +141,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal(before, Course.SendLocationEnabled);
             Assert.Contains("CheckBoxPreference key=send_location \"Share location during sessions [" + (before ? "checked" : "unchecked") + "]\"", HomeKit.ScreenLines());
 
-            HomeKit.GoHome();
+            CourseKit.GoHome();
         }
 
         [Fact]
@@ -166,7 +166,7 @@ namespace ECGSmartTrainer.Tests.App
             }
             Assert.Contains("CheckBoxPreference key=send_location \"Share location during sessions [unchecked]\"", HomeKit.ScreenLines());
 
-            HomeKit.GoHome();
+            CourseKit.GoHome();
         }
 
         [Fact]
@@ -178,7 +178,7 @@ namespace ECGSmartTrainer.Tests.App
             HomeKit.WriteRecord(record, 30);
             try
             {
-                HomeKit.OpenExtendedSettings();
+                RecordingKit.OpenExtendedSettings();
                 Host.Tap("check_analysis");
                 AppFixture.WaitFor(() => Host.CurrentActivity is EmulationActivity);
                 string[] items = HomeKit.ScreenLines().SkipWhile(l => !l.StartsWith("ListView #emulationFilesList")).Skip(1)
@@ -203,7 +203,7 @@ namespace ECGSmartTrainer.Tests.App
             finally
             {
                 File.Delete(record);
-                HomeKit.GoHome();
+                CourseKit.GoHome();
             }
         }
     }

@@ -24,7 +24,7 @@ namespace ECGSmartTrainer.Tests.App
         public void BackOnHomeAsksBeforeTheAppCloses()
         {
             app.LinkByPin();
-            HomeKit.GoHome();
+            CourseKit.GoHome();
 
             Host.Back();
             Assert.Contains("dialog: Exit the app?", Host.Screen());
@@ -60,7 +60,7 @@ namespace ECGSmartTrainer.Tests.App
                 HomeKit.WriteRecord(autosave, 10);
 
                 // The app is closed and started again.
-                HomeKit.GoHome();
+                CourseKit.GoHome();
                 Host.Back();
                 Host.PressDialogButton("positive");
                 Host.Launch(typeof(MainActivity).Assembly);
@@ -83,14 +83,15 @@ namespace ECGSmartTrainer.Tests.App
         public void OpeningTheAppFromANotificationDuringASessionReturnsToTheSession()
         {
             app.LinkByPin();
-            HomeKit.SelectRecorder("CR2 SN00012345");
+            RecordingKit.SelectRecorder(app, RecordingKit.CR2);
+            CourseKit.GoHome();
             HomeKit.PlannedToday();
             try
             {
                 Host.Tap("btnStartSession");
-                HomeKit.Until(() => Host.Find("btStartTraining").Enabled, 15000);
+                RecordingKit.Until(() => Host.Find("btStartTraining").Enabled, 15000);
                 Host.Tap("btStartTraining");
-                HomeKit.Until(() => ((TrainingActivity)Host.CurrentActivity).isRecordingNow());
+                RecordingKit.Until(() => ((TrainingActivity)Host.CurrentActivity).isRecordingNow());
                 Activity session = Host.CurrentActivity;
                 // The session runs a while, as sessions do (the session screen checks on the service 400 ms after it shows).
                 Host.Wait(1000);
@@ -106,12 +107,12 @@ namespace ECGSmartTrainer.Tests.App
                 });
                 Host.TapNotification("CHAT_MSG/911");
 
-                HomeKit.Until(() => Host.CurrentActivity is TrainingActivity training && training != session && training.isRecordingNow());
+                RecordingKit.Until(() => Host.CurrentActivity is TrainingActivity training && training != session && training.isRecordingNow());
                 Host.Wait(1000);
             }
             finally
             {
-                HomeKit.StopSession();
+                RecordingKit.Leave();
             }
         }
 
@@ -119,7 +120,7 @@ namespace ECGSmartTrainer.Tests.App
         public void ALanguageChangeRemakesTheMainScreenInTheNewLanguage()
         {
             app.LinkByPin();
-            HomeKit.GoHome();
+            CourseKit.GoHome();
             Activity before = Host.CurrentActivity;
             CultureInfo ui = CultureInfo.CurrentUICulture;
             CultureInfo threads = CultureInfo.DefaultThreadCurrentCulture;
@@ -145,7 +146,7 @@ namespace ECGSmartTrainer.Tests.App
         public void StartingTodaysSessionOpensPreparationWithItActive()
         {
             app.LinkByPin();
-            HomeKit.GoHome();
+            CourseKit.GoHome();
             int todayId = HomeKit.PlannedToday().Id;
 
             Host.Tap("btnStartSession");
@@ -155,14 +156,14 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal(today.Id, HomeKit.ActiveTrainingId);
             Assert.Equal(Training.SessionTypeChange.NoChange, today.TrainingTypeChange);
 
-            HomeKit.GoHome();
+            CourseKit.GoHome();
         }
 
         [Fact]
         public void StartingTheWalkTestTurnsTodaysSessionIntoOne()
         {
             app.LinkByPin();
-            HomeKit.GoHome();
+            CourseKit.GoHome();
             int todayId = HomeKit.PlannedToday().Id;
 
             Host.Tap("btnStartSmwt");
@@ -173,7 +174,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal(Training.SessionTypeChange.ConvertTo6MWT, today.TrainingTypeChange);
             Assert.Equal(1, today.Is6MWT());
 
-            HomeKit.GoHome();
+            CourseKit.GoHome();
             // Back to an ordinary session for the tests that follow.
             today.TrainingTypeChange = Training.SessionTypeChange.NoChange;
             Repository.SaveTraining(today);
@@ -183,7 +184,7 @@ namespace ECGSmartTrainer.Tests.App
         public void PostponingTodaysSessionWithAReasonMovesItToTomorrowOnTheServer()
         {
             app.LinkByPin();
-            HomeKit.GoHome();
+            CourseKit.GoHome();
             Training today = HomeKit.PlannedToday();
             string onServerPath = "trainings-mobile/" + today.TrainingId;
             string planned = (string)HomeKit.ServerGet(onServerPath)["date_plan"];
@@ -221,7 +222,7 @@ namespace ECGSmartTrainer.Tests.App
                 session.Comment = null;
                 Repository.SaveTraining(session);
                 Host.PressMenuItem("navigation_settings");
-                HomeKit.GoHome();
+                CourseKit.GoHome();
             }
         }
 
@@ -229,7 +230,7 @@ namespace ECGSmartTrainer.Tests.App
         public void TheDailyReminderNamesTodaysSession()
         {
             app.LinkByPin();
-            HomeKit.GoHome();
+            CourseKit.GoHome();
             Training today = HomeKit.PlannedToday();
 
             Host.FireAlarms();
@@ -249,7 +250,7 @@ namespace ECGSmartTrainer.Tests.App
         public void TodaysButtonsFollowTheNextPlannedSession(bool anotherTomorrow, string postpone, string cancel)
         {
             app.LinkByPin();
-            HomeKit.GoHome();
+            CourseKit.GoHome();
             HomeKit.PlannedToday();
             Training tomorrow = null;
             if (anotherTomorrow)
@@ -271,7 +272,7 @@ namespace ECGSmartTrainer.Tests.App
                 if (tomorrow != null)
                     Repository.DeleteTraining(tomorrow);
                 Host.PressMenuItem("navigation_settings");
-                HomeKit.GoHome();
+                CourseKit.GoHome();
             }
         }
     }

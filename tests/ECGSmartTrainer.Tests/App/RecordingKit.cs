@@ -16,7 +16,7 @@ namespace ECGSmartTrainer.Tests.App
         public const string CR2 = "CR2 SN00012345";
         public const string PS8EX = "PS8EX SN00067890";
 
-        /// <summary>Waits as AppFixture.WaitFor does; a view that is not on the screen yet counts as not there.</summary>
+        /// <summary>Waits as AppFixture.WaitFor does; a view or screen that is not there yet counts as false.</summary>
         public static void Until(Func<bool> condition, int millis = 10000)
         {
             AppFixture.WaitFor(() =>
@@ -25,7 +25,7 @@ namespace ECGSmartTrainer.Tests.App
                 {
                     return condition();
                 }
-                catch (InvalidOperationException)
+                catch (Exception e) when (e is InvalidOperationException || e is InvalidCastException || e is NullReferenceException)
                 {
                     return false;
                 }
