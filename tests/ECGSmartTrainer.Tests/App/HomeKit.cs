@@ -14,6 +14,18 @@ namespace ECGSmartTrainer.Tests.App
     /// <summary>Small steps shared by the Home* tests.</summary>
     internal static class HomeKit
     {
+        /// <summary>Closes what is open above MainActivity and returns to the home tab.</summary>
+        public static void GoHome()
+        {
+            for (int i = 0; i < 5 && !(Host.CurrentActivity is MainActivity); i++)
+            {
+                Host.Back();
+                Host.Wait(100);
+            }
+            Host.PressMenuItem("navigation_home");
+            Host.Wait(100);
+        }
+
         /// <summary>The screen's lines, trimmed.</summary>
         public static string[] ScreenLines()
         {
@@ -58,7 +70,7 @@ namespace ECGSmartTrainer.Tests.App
             });
             Host.PressMenuItem("navigation_course");
             AppFixture.WaitFor(() => Course.SessionPlannedForToday() != null);
-            CourseKit.GoHome();
+            GoHome();
             return Course.SessionPlannedForToday();
         }
 
@@ -96,9 +108,9 @@ namespace ECGSmartTrainer.Tests.App
         public static void Relink(AppFixture app)
         {
             Preferences.Set(AppFixture.AppString(Resource.String.pref_serveraddress), app.ServerUrl);
-            CourseKit.GoHome();
+            GoHome();
             app.LinkByPin();
-            CourseKit.GoHome();
+            GoHome();
         }
 
         /// <summary>An EDF record of lead II in mV at 250 Hz, written with the EDF writer the app uses.</summary>

@@ -30,7 +30,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("TextView #tvStatusOffline \"Offline\" [gone]", lines);
             Assert.Contains("Preference key=unlink_course \"Unlink the course\"", lines);
 
-            CourseKit.GoHome();
+            HomeKit.GoHome();
         }
 
         [Fact]
@@ -54,7 +54,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("TextView #tvStatusOffline \"Offline\" [gone]", back);
             Assert.Contains("Preference key=course \"Course — 17\"", back);
 
-            CourseKit.GoHome();
+            HomeKit.GoHome();
         }
 
         [Fact]
@@ -74,7 +74,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("LinearLayout #linSeparator [gone]", HomeKit.ScreenLines());
             Assert.False(Preferences.Get(AppFixture.AppString(Resource.String.extPrefKey), false));
 
-            CourseKit.GoHome();
+            HomeKit.GoHome();
         }
 
         [Fact]
@@ -141,7 +141,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal(before, Course.SendLocationEnabled);
             Assert.Contains("CheckBoxPreference key=send_location \"Share location during sessions [" + (before ? "checked" : "unchecked") + "]\"", HomeKit.ScreenLines());
 
-            CourseKit.GoHome();
+            HomeKit.GoHome();
         }
 
         [Fact]
@@ -166,7 +166,7 @@ namespace ECGSmartTrainer.Tests.App
             }
             Assert.Contains("CheckBoxPreference key=send_location \"Share location during sessions [unchecked]\"", HomeKit.ScreenLines());
 
-            CourseKit.GoHome();
+            HomeKit.GoHome();
         }
 
         [Fact]
@@ -203,7 +203,7 @@ namespace ECGSmartTrainer.Tests.App
             finally
             {
                 File.Delete(record);
-                CourseKit.GoHome();
+                HomeKit.GoHome();
             }
         }
     }

@@ -24,7 +24,7 @@ namespace ECGSmartTrainer.Tests.App
         public void BackOnHomeAsksBeforeTheAppCloses()
         {
             app.LinkByPin();
-            CourseKit.GoHome();
+            HomeKit.GoHome();
 
             Host.Back();
             Assert.Contains("dialog: Exit the app?", Host.Screen());
@@ -60,7 +60,7 @@ namespace ECGSmartTrainer.Tests.App
                 HomeKit.WriteRecord(autosave, 10);
 
                 // The app is closed and started again.
-                CourseKit.GoHome();
+                HomeKit.GoHome();
                 Host.Back();
                 Host.PressDialogButton("positive");
                 Host.Launch(typeof(MainActivity).Assembly);
@@ -84,7 +84,7 @@ namespace ECGSmartTrainer.Tests.App
         {
             app.LinkByPin();
             RecordingKit.SelectRecorder(app, RecordingKit.CR2);
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             HomeKit.PlannedToday();
             try
             {
@@ -120,7 +120,7 @@ namespace ECGSmartTrainer.Tests.App
         public void ALanguageChangeRemakesTheMainScreenInTheNewLanguage()
         {
             app.LinkByPin();
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             Activity before = Host.CurrentActivity;
             CultureInfo ui = CultureInfo.CurrentUICulture;
             CultureInfo threads = CultureInfo.DefaultThreadCurrentCulture;
@@ -146,7 +146,7 @@ namespace ECGSmartTrainer.Tests.App
         public void StartingTodaysSessionOpensPreparationWithItActive()
         {
             app.LinkByPin();
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             int todayId = HomeKit.PlannedToday().Id;
 
             Host.Tap("btnStartSession");
@@ -156,14 +156,14 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal(today.Id, HomeKit.ActiveTrainingId);
             Assert.Equal(Training.SessionTypeChange.NoChange, today.TrainingTypeChange);
 
-            CourseKit.GoHome();
+            HomeKit.GoHome();
         }
 
         [Fact]
         public void StartingTheWalkTestTurnsTodaysSessionIntoOne()
         {
             app.LinkByPin();
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             int todayId = HomeKit.PlannedToday().Id;
 
             Host.Tap("btnStartSmwt");
@@ -174,7 +174,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal(Training.SessionTypeChange.ConvertTo6MWT, today.TrainingTypeChange);
             Assert.Equal(1, today.Is6MWT());
 
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             // Back to an ordinary session for the tests that follow.
             today.TrainingTypeChange = Training.SessionTypeChange.NoChange;
             Repository.SaveTraining(today);
@@ -184,7 +184,7 @@ namespace ECGSmartTrainer.Tests.App
         public void PostponingTodaysSessionWithAReasonMovesItToTomorrowOnTheServer()
         {
             app.LinkByPin();
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             Training today = HomeKit.PlannedToday();
             string onServerPath = "trainings-mobile/" + today.TrainingId;
             string planned = (string)HomeKit.ServerGet(onServerPath)["date_plan"];
@@ -222,7 +222,7 @@ namespace ECGSmartTrainer.Tests.App
                 session.Comment = null;
                 Repository.SaveTraining(session);
                 Host.PressMenuItem("navigation_settings");
-                CourseKit.GoHome();
+                HomeKit.GoHome();
             }
         }
 
@@ -230,7 +230,7 @@ namespace ECGSmartTrainer.Tests.App
         public void TheDailyReminderNamesTodaysSession()
         {
             app.LinkByPin();
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             Training today = HomeKit.PlannedToday();
 
             Host.FireAlarms();
@@ -250,7 +250,7 @@ namespace ECGSmartTrainer.Tests.App
         public void TodaysButtonsFollowTheNextPlannedSession(bool anotherTomorrow, string postpone, string cancel)
         {
             app.LinkByPin();
-            CourseKit.GoHome();
+            HomeKit.GoHome();
             HomeKit.PlannedToday();
             Training tomorrow = null;
             if (anotherTomorrow)
@@ -272,7 +272,7 @@ namespace ECGSmartTrainer.Tests.App
                 if (tomorrow != null)
                     Repository.DeleteTraining(tomorrow);
                 Host.PressMenuItem("navigation_settings");
-                CourseKit.GoHome();
+                HomeKit.GoHome();
             }
         }
     }
