@@ -134,6 +134,18 @@ namespace ECGSmartTrainer
         protected Filter[][] Filters;
         protected BluetoothWrapper bluetoothWrapper;
         protected abstract void DataReceived(byte[] data);
+
+        /// <summary>
+        /// Puts received bytes after those still waiting in Vector; bytes that would overflow it
+        /// make the waiting ones be dropped.
+        /// </summary>
+        protected void AppendToVector(byte[] data)
+        {
+            if (VPosition + data.Length > Vector.Length)
+                VPosition = 0;
+            Array.Copy(data, 0, Vector, VPosition, data.Length);
+            VPosition += data.Length;
+        }
         protected ImpedanceDataArgs impedanceData;
         /// <summary>
         /// Set when a connection crash is detected. This class never reads it back.

@@ -218,10 +218,7 @@ namespace ECGSmartTrainer
             {
                 if (Vector == null)
                     return;
-                if (VPosition + data.Length > Vector.Length)
-                    VPosition = 0;
-                Array.Copy(data, 0, Vector, VPosition, data.Length);
-                VPosition += data.Length;
+                AppendToVector(data);
 
                 int start = 0;
                 while (start < VPosition)

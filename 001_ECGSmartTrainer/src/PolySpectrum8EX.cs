@@ -140,10 +140,7 @@ namespace ECGSmartTrainer
             {
                 if (Vector == null)
                     return;
-                if (VPosition + data.Length > Vector.Length)
-                    VPosition = 0;
-                Array.Copy(data, 0, Vector, VPosition, data.Length);
-                VPosition += data.Length;
+                AppendToVector(data);
 
                 int pos = 0;
                 while (pos < VPosition)
