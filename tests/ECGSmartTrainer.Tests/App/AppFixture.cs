@@ -4,6 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Android.App;
@@ -17,9 +19,13 @@ namespace ECGSmartTrainer.Tests.App
     /// One app for the whole run, as on a phone: a fresh data folder, the course server
     /// replacement on a free loopback port (its seed is stubs/Server/course.json with the first
     /// planned session moved to today), the recorder stand-ins, and MainActivity launched.
+    /// A QR code names its server by host alone, always over https, so the replacement also
+    /// answers on https://localhost, with a certificate made here and trusted for the run.
     /// </summary>
-    public class AppFixture
+    public class AppFixture : IDisposable
     {
+        private readonly string trustedCertificate;
+
         public string DataDir { get; }
         public string ServerUrl { get; }
         public string Pin { get; }
@@ -46,7 +52,30 @@ namespace ECGSmartTrainer.Tests.App
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             ServerUrl = "http://127.0.0.1:" + port;
-            var server = new Thread(() => CourseServer.Program.Main(new[] { seedPath, port.ToString(), "--uploads", Path.Combine(DataDir, "uploads") }));
+
+            using (RSA key = RSA.Create(2048))
+            {
+                var request = new CertificateRequest("CN=localhost", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var names = new SubjectAlternativeNameBuilder();
+                names.AddDnsName("localhost");
+                request.CertificateExtensions.Add(names.Build());
+                using (X509Certificate2 certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)))
+                {
+                    File.WriteAllBytes(Path.Combine(DataDir, "localhost.pfx"), certificate.Export(X509ContentType.Pfx, "localhost"));
+                    // test.runsettings names the folder of trusted certificates.
+                    string trusted = Environment.GetEnvironmentVariable("SSL_CERT_DIR");
+                    if (trusted != null)
+                    {
+                        Directory.CreateDirectory(trusted);
+                        trustedCertificate = Path.Combine(trusted, Path.GetFileName(DataDir) + ".pem");
+                        File.WriteAllText(trustedCertificate, certificate.ExportCertificatePem());
+                    }
+                }
+            }
+
+            var server = new Thread(() => CourseServer.Program.Main(new[] { seedPath, "--urls", ServerUrl + ";https://localhost:443",
+                "--Kestrel:Certificates:Default:Path", Path.Combine(DataDir, "localhost.pfx"), "--Kestrel:Certificates:Default:Password", "localhost",
+                "--uploads", Path.Combine(DataDir, "uploads") }));
             server.IsBackground = true;
             server.Start();
             using (var client = new HttpClient())
@@ -69,6 +98,12 @@ namespace ECGSmartTrainer.Tests.App
             RecorderStandIn.Recorder.RegisterWithHost();
             Host.Launch(typeof(MainActivity).Assembly);
             Host.Wait(200);
+        }
+
+        public void Dispose()
+        {
+            if (trustedCertificate != null)
+                File.Delete(trustedCertificate);
         }
 
         public static string AppString(int id)

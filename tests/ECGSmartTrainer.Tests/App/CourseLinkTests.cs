@@ -57,6 +57,8 @@ namespace ECGSmartTrainer.Tests.App
         [Fact]
         public void LinkByQrCodeReadsTheLinkFromTheCamera()
         {
+            app.LinkByPin();
+            string key = Course.APIKey;
             Unlinked();
             string serverUrl = Preferences.Get("server_address", null);
 
@@ -64,7 +66,7 @@ namespace ECGSmartTrainer.Tests.App
             Host.Tap("eLinkQR");
             AppFixture.WaitFor(() => Host.CurrentActivity is QRScanActivity);
             ZXing.Common.BitMatrix code = new ZXing.QrCode.QRCodeWriter().encode(
-                "welvara://clinic.example.org/course/" + app.ApiKey, ZXing.BarcodeFormat.QR_CODE, 300, 300);
+                "welvara://localhost/course/" + key, ZXing.BarcodeFormat.QR_CODE, 300, 300);
             using (var qr = new SKBitmap(code.Width, code.Height))
             {
                 for (int y = 0; y < code.Height; y++)
@@ -75,13 +77,13 @@ namespace ECGSmartTrainer.Tests.App
 
             // The link names the server (always https) and carries the course key.
             AppFixture.WaitFor(() => Host.CurrentActivity is MainActivity);
-            Assert.Equal("https://clinic.example.org", Preferences.Get("server_address", null));
-
-            // That server is not there: the download fails and the key is dropped again.
-            AppFixture.WaitFor(() => Course.APIKey == "" && Repository.GetCourseSettings() == null);
+            AppFixture.WaitFor(() => Host.Screen().Contains("Course — 17"));
+            Assert.Equal("https://localhost", Preferences.Get("server_address", null));
+            Assert.Equal(key, Course.APIKey);
+            Assert.Equal((int)CourseKit.ServerGet(app, "course-mobile")["id"], Repository.GetCourseSettings().Id);
 
             Preferences.Set("server_address", serverUrl);
-            app.LinkByPin();
+            CourseKit.GoHome();
         }
 
         [Fact]
