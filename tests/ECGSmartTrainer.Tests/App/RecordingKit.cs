@@ -3,6 +3,7 @@ using System.Linq;
 using Android.App;
 using Android.Widget;
 using ECGSmartTrainer.Curves;
+using Xunit;
 
 namespace ECGSmartTrainer.Tests.App
 {
@@ -116,6 +117,20 @@ namespace ECGSmartTrainer.Tests.App
             Until(() => ((Button)Host.Find("btStartTraining")).Enabled);
             Host.Tap("btStartTraining");
             AppFixture.WaitFor(() => Host.CurrentActivity is TrainingActivity);
+        }
+
+        /// <summary>A 6-minute walk test up to the walk: the readings before it (no distance yet), then the walk, offered after the rest.</summary>
+        public static void StartWalking()
+        {
+            StartPreparing(smwt: true);
+            StartRecording();
+            AppFixture.WaitFor(() => Host.CurrentActivity is BPSpO2DistanceActivity);
+            Assert.Contains("#DistanceLayout [gone]", Host.Screen());
+            AnswerReadings("125", "80", "98", null);
+            AppFixture.WaitFor(() => Host.CurrentActivity is TrainingActivity);
+            Assert.Contains("#buttonStartWalking \"Start walking\" [gone]", Host.Screen());
+            Until(() => !Host.Screen().Contains("#buttonStartWalking \"Start walking\" [gone]"), 40000);
+            Host.Tap("buttonStartWalking");
         }
 
         /// <summary>Stop, confirm, then the finishing screens (comment, readings, Borg scale) until the home screen.</summary>

@@ -192,17 +192,7 @@ namespace ECGSmartTrainer.Tests.App
             RecordingKit.SelectRecorder(app, RecordingKit.CR2);
             using (new RecorderInput(RecorderInput.Ecg(75)))
             {
-                RecordingKit.StartPreparing(smwt: true);
-                RecordingKit.StartRecording();
-                AppFixture.WaitFor(() => Host.CurrentActivity is BPSpO2DistanceActivity);
-                Assert.Contains("#DistanceLayout [gone]", Host.Screen());
-                RecordingKit.AnswerReadings("125", "80", "98", null);
-                AppFixture.WaitFor(() => Host.CurrentActivity is TrainingActivity);
-                Assert.Contains("#buttonStartWalking \"Start walking\" [gone]", Host.Screen());
-
-                // The walk is offered after 30 s of rest.
-                RecordingKit.Until(() => !Host.Screen().Contains("#buttonStartWalking \"Start walking\" [gone]"), 40000);
-                Host.Tap("buttonStartWalking");
+                RecordingKit.StartWalking();
                 Host.Wait(2000);
                 Host.Tap("buttonStopTraining");
                 Host.PressDialogButton("positive");
@@ -351,6 +341,22 @@ namespace ECGSmartTrainer.Tests.App
                 RecordingKit.StartRecording();
                 AppFixture.WaitFor(() => Host.Notifications.Keys.Any(k => k.Contains("time_limit_reached")), 90000);
                 RecordingKit.StopAndFinish();
+            }
+        }
+
+        /// <summary>G7: six minutes into the walk, the service's notification says to stop walking, and the readings after the walk are asked.</summary>
+        [Fact]
+        public void WalkEndsAfterSixMinutesWithANotification()
+        {
+            using var leaving = new Leaving();
+            RecordingKit.SelectRecorder(app, RecordingKit.CR2);
+            using (new RecorderInput(RecorderInput.Ecg(75)))
+            {
+                RecordingKit.StartWalking();
+                AppFixture.WaitFor(() => Host.Notifications.Values.Any(n => n.Contains("Stop walking")), 400000);
+                AppFixture.WaitFor(() => Host.CurrentActivity is BPSpO2DistanceActivity);
+                Assert.DoesNotContain("#DistanceLayout [gone]", Host.Screen());
+                RecordingKit.Leave();
             }
         }
 

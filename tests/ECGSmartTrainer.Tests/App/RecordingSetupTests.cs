@@ -5,6 +5,8 @@ using System.Net.Http;
 using System.Text.Json.Nodes;
 using Android.App;
 using ECGSmartTrainer.Curves;
+using MelraVex.Components.Converters.EdfClasses;
+using MelraVex.DataMgr.FileClasses;
 using Xunit;
 
 namespace ECGSmartTrainer.Tests.App
@@ -103,6 +105,7 @@ namespace ECGSmartTrainer.Tests.App
         /// <summary>
         /// D21: a recording replayed through the emulation runs as a session: the heart rate of
         /// the file (60/min, not the recorder's) is shown and the session is saved as an emulation.
+        /// D14: the file's chest channel (20 breaths a minute) gives the session its breathing rate.
         /// </summary>
         [Fact]
         public void RecordingIsReplayedAsASession()
@@ -114,6 +117,9 @@ namespace ECGSmartTrainer.Tests.App
             float[] ecg = Library.SyntheticEcg.Make(Library.SyntheticEcg.Regular(0.5, 1.0, 40), 250, 40).Select(v => v * 1000).ToArray();
             edf.Device_onDataParsed(new[] { ecg, ecg.Select(v => 0.8f * v).ToArray(), new float[ecg.Length], new float[ecg.Length], Enumerable.Repeat(1f, ecg.Length).ToArray() });
             string file = edf.Save(17, 0, DateTime.Now.AddDays(-1), false, false);
+            EDFFile withChest = EDFFile.Load(file);
+            withChest.Signals.Add(new EDFSignal { Label = "Resp", SamplesPerRecord = 250, Samples = ecg.Select((v, i) => (float)(1000 * Math.Sin(2 * Math.PI * i / 750.0))).ToList() });
+            withChest.Save(file);
             try
             {
                 RecordingKit.OpenExtendedSettings();
@@ -123,12 +129,15 @@ namespace ECGSmartTrainer.Tests.App
                 Host.Tap("emulationFilesList[" + files.FindIndex(l => l.Contains(Path.GetFileName(file))) + "]");
                 AppFixture.WaitFor(() => Host.CurrentActivity is TrainingActivity);
                 RecordingKit.Until(() => RecordingKit.Text("textViewHR") == "60", 20000);
-                Host.Wait(2000);
+                Host.Wait(15000);
                 RecordingKit.StopAndFinish();
 
                 Training session = RecordingKit.LastSession();
                 Assert.Contains("emulation_", Path.GetFileName(session.Filename));
                 Assert.InRange(new EDFObject(session.Filename).LastSampleTime, 2.5, 40);
+                var breathRates = JsonNode.Parse(session.Breath)["brValues"].AsArray().Select(r => (double)r).ToList();
+                Assert.NotEmpty(breathRates);
+                Assert.All(breathRates, r => Assert.InRange(r, 18, 22));
             }
             finally
             {
