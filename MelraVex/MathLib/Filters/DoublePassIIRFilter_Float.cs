@@ -20,16 +20,10 @@ namespace MelraVex.MathLib.Filters
         /// slowest pole (3 leaves about 5 % of a transient)</param>
         public DoublePassIIRFilter_Float(double[][] coefficients, int timeConstants)
         {
-            sections = new double[coefficients.Length][];
+            sections = OnlineIIRFilter_Float.Normalize(coefficients);
             double maxRadius = 0;
-            for (int i = 0; i < coefficients.Length; i++)
-            {
-                double[] c = coefficients[i];
-                double a0 = c[3];
-                double[] s = { c[0] / a0, c[1] / a0, c[2] / a0, c[4] / a0, c[5] / a0 };
-                sections[i] = s;
+            foreach (double[] s in sections)
                 maxRadius = Math.Max(maxRadius, PoleRadius(s[3], s[4]));
-            }
             // A pole of radius r decays as r^n = exp(-n / tau), tau = -1 / ln r samples.
             if (maxRadius > 0)
                 LengthOfTransientZone = (int)Math.Ceiling(-timeConstants / Math.Log(maxRadius));
@@ -106,18 +100,7 @@ namespace MelraVex.MathLib.Filters
             }
 
             for (int i = 0, k = first; i < n; i++, k += step)
-            {
-                double x = data[k];
-                for (int s = 0; s < sections.Length; s++)
-                {
-                    double[] c = sections[s];
-                    double y = c[0] * x + state1[s];
-                    state1[s] = c[1] * x - c[3] * y + state2[s];
-                    state2[s] = c[2] * x - c[4] * y;
-                    x = y;
-                }
-                data[k] = x;
-            }
+                data[k] = OnlineIIRFilter_Float.Step(sections, state1, state2, data[k]);
         }
     }
 }

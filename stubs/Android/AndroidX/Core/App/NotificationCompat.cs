@@ -115,22 +115,22 @@ namespace AndroidX.Core.App
 
         public void Notify(int id, Notification notification)
         {
-            Host.Notify(id.ToString(), notification);
+            NotificationManager.Instance.Notify(id, notification);
         }
 
         public void Notify(string tag, int id, Notification notification)
         {
-            Host.Notify(tag + "/" + id, notification);
+            NotificationManager.Instance.Notify(tag, id, notification);
         }
 
         public void Cancel(int id)
         {
-            Host.CancelNotification(id.ToString());
+            NotificationManager.Instance.Cancel(id);
         }
 
         public void Cancel(string tag, int id)
         {
-            Host.CancelNotification(tag + "/" + id);
+            NotificationManager.Instance.Cancel(tag, id);
         }
     }
 }
