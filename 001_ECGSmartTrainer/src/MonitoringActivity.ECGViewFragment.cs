@@ -249,7 +249,8 @@ namespace ECGSmartTrainer
             scaleInfoX.Text = String.Format("{0} {1}", scaleXvalues[scaleXindex], Context.GetString(Resource.String.main_KMin));
             scaleInfoY.Text = String.Format("{0} {1}", scaleYvalues[scaleYindex], Context.GetString(Resource.String.main_KMm));
             cv.XScale = scaleXvalues[scaleXindex];
-            cv.YScale = scaleYvalues[scaleYindex] * 100.0f;
+            // The viewer takes centimetres a curve unit, and the curves are in mV.
+            cv.YScale = scaleYvalues[scaleYindex] / 10.0f;
         }
 
         private void DisableButton(Button b)

@@ -212,6 +212,29 @@ namespace Android.App
 
         // ---- the UI queue ----
 
+        /// <summary>The UI thread's context, as Android's main looper gives one: a callback posted to it runs on the UI queue.</summary>
+        private sealed class UiSynchronizationContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Host.Post(() => d(state), 0);
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
+        }
+
+        private static readonly UiSynchronizationContext uiContext = new UiSynchronizationContext();
+
+        /// <summary>The calling thread becomes the UI thread, with the UI thread's context.</summary>
+        private static void BecomeUiThread()
+        {
+            uiThread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(uiContext);
+        }
+
         public static void Post(Action action, long delayMillis)
         {
             lock (gate)
@@ -223,7 +246,7 @@ namespace Android.App
         /// <summary>Runs every posted action that is due, on the calling thread, which becomes the UI thread.</summary>
         public static int Pump()
         {
-            uiThread = Thread.CurrentThread;
+            BecomeUiThread();
             int ran = 0;
             while (ran < 100000)
             {
@@ -238,10 +261,20 @@ namespace Android.App
                     }
                     queue.Remove(next);
                 }
+                LayOutScreen();
                 next.Action();
                 ran++;
             }
+            LayOutScreen();
             return ran;
+        }
+
+        /// <summary>Lays out the shown activity and dialog at the screen's size, as Android does before the next message.</summary>
+        private static void LayOutScreen()
+        {
+            Android.Util.DisplayMetrics screen = Android.Content.Res.Resources.Instance.DisplayMetrics;
+            CurrentActivity?.ContentView?.LayoutTree(screen.WidthPixels, screen.HeightPixels);
+            TopDialog?.ContentView?.LayoutTree(screen.WidthPixels, screen.HeightPixels);
         }
 
         /// <summary>Pumps the UI queue for the given time.</summary>
@@ -281,7 +314,7 @@ namespace Android.App
         public static Activity Launch(Assembly assembly)
         {
             AppAssembly = assembly;
-            uiThread = Thread.CurrentThread;
+            BecomeUiThread();
             System.Type launcher = LoadableTypes(assembly).FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             if (launcher == null)
             {
@@ -850,14 +883,8 @@ namespace Android.App
         /// <summary>Finds a view by its id name ("name", or "name[n]" for the n-th one) in the open dialog, else in the current activity.</summary>
         public static View Find(string target)
         {
-            string idName = target;
-            int index = 0;
-            int bracket = target.IndexOf('[');
-            if (bracket > 0 && target.EndsWith("]"))
-            {
-                idName = target.Substring(0, bracket);
-                index = int.Parse(target.Substring(bracket + 1, target.Length - bracket - 2));
-            }
+            int index = Math.Max(0, ItemIndex(target));
+            string idName = ItemIndex(target) >= 0 ? target.Substring(0, target.IndexOf('[')) : target;
             Dialog dialog = TopDialog;
             View root = dialog != null && dialog.ContentView != null ? dialog.ContentView : CurrentActivity?.ContentView;
             List<View> found = new List<View>();
@@ -888,16 +915,35 @@ namespace Android.App
         {
             Pump();
             View view = Find(target);
-            int bracket = target.IndexOf('[');
-            if (view is IItemHost list && bracket > 0)
+            if (view is IItemHost list && ItemIndex(target) >= 0)
             {
-                list.TapItem(int.Parse(target.Substring(bracket + 1, target.Length - bracket - 2)));
+                list.TapItem(ItemIndex(target));
             }
             else
             {
                 view.PerformClick();
             }
             Pump();
+        }
+
+        /// <summary>Long-presses a view by its id name; "list[n]" presses row n of a list.</summary>
+        public static void Hold(string target)
+        {
+            Pump();
+            View view = Find(target);
+            if (view is IItemHost && ItemIndex(target) >= 0)
+            {
+                view = ((ViewGroup)view).Children[ItemIndex(target)];
+            }
+            view.PerformLongClick();
+            Pump();
+        }
+
+        /// <summary>n for "name[n]", else -1.</summary>
+        private static int ItemIndex(string target)
+        {
+            int bracket = target.IndexOf('[');
+            return bracket > 0 && target.EndsWith("]") ? int.Parse(target.Substring(bracket + 1, target.Length - bracket - 2)) : -1;
         }
 
         /// <summary>Types text into an EditText, one character at a time through its input filters.</summary>
@@ -985,11 +1031,17 @@ namespace Android.App
             throw new InvalidOperationException("No menu item or tab '" + idNameOrTitle + "'");
         }
 
+        /// <summary>Draws the current activity's screen into a PNG file.</summary>
+        public static void ScreenToPng(string path)
+        {
+            RenderToPng(CurrentActivity.ContentView, path);
+        }
+
         /// <summary>Draws a view into a PNG file at the given size (the view's own size if 0).</summary>
         public static void RenderToPng(View view, string path, int width = 0, int height = 0)
         {
             Pump();
-            view.Layout(width > 0 ? width : (view.Width > 0 ? view.Width : 1080), height > 0 ? height : (view.Height > 0 ? view.Height : 600));
+            view.LayoutTree(width > 0 ? width : (view.Width > 0 ? view.Width : 1080), height > 0 ? height : (view.Height > 0 ? view.Height : 600));
             using (SkiaSharp.SKBitmap bitmap = new SkiaSharp.SKBitmap(view.Width, view.Height))
             {
                 using (SkiaSharp.SKCanvas sk = new SkiaSharp.SKCanvas(bitmap))

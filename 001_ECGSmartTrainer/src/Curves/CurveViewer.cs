@@ -1661,6 +1661,74 @@ namespace ECGSmartTrainer.Curves
         {
             base.OnMeasure(WidthMeasureSpec, HeightMeasureSpec);
         }
+
+        protected override void OnDraw(Canvas canvas)
+        {
+            if (cs == null || curveArea.IsEmpty)
+            {
+                return;
+            }
+            int curveStep = curveArea.Height() / curvesPerPage;
+
+            if (monitoring)
+            {
+                // The monitoring buffer holds one row above the page when paging or scrolling, so
+                // the page starts one row down, less the part of a row scrolled.
+                CheckMonitoringBuffer();
+                if (monitoringBuffer == null)
+                {
+                    return;
+                }
+                int top = (enablePageSwipe || enableVerticalScroll) ? curveStep - monitoringSubShift : 0;
+                tempDrawSrcRect.Set(0, top, curveArea.Width(), top + curveArea.Height());
+                tempDrawDstRect.Set(curveArea);
+                canvas.DrawBitmap(monitoringBufferBitmap, tempDrawSrcRect, tempDrawDstRect, null);
+                return;
+            }
+
+            // Otherwise the page is drawn from startTime over the background, one point a pixel
+            // column after the left spacer, with the rows placed as in the monitoring buffer.
+            if (backgrBufferBitmap == null)
+            {
+                return;
+            }
+            canvas.DrawBitmap(backgrBufferBitmap, curveArea.Left, curveArea.Top, null);
+            int curvesShift = 0;
+            int firstCurve = firstCurveOnPage - verticalShift / curveStep - 1;
+            if (firstCurve < 0)
+            {
+                curvesShift = -firstCurve;
+                firstCurve = 0;
+            }
+            int firstIsoline = curveArea.Top + curveStep / 2 + curveStep * (curvesShift - 1) + verticalShift % curveStep;
+            CurvesDrawerHelper helper = new OnDrawCurvesDrawerHelper(curveArea, firstCurve, firstIsoline, firstIsoline - curveStep / 2, curveStep);
+            if (beforeCurvesDrawer != null)
+            {
+                beforeCurvesDrawer.DoDraw(canvas, helper);
+            }
+
+            float pixelsPerSecond = xScale * pointsPerCmX / 10f;
+            for (int i = firstCurve; i < cs.GetCount() && i < firstCurve + curvesPerPage + 2; i++)
+            {
+                IBaseCurve curve = cs.GetCurve(i);
+                int isoline = helper.GetCurveIsoline(i);
+                float samplesPerPixel = curve.GetFrequency() / pixelsPerSecond;
+                float[] buf = new float[(int)((curveArea.Width() - leftSpacer + 1) * samplesPerPixel) + 1];
+                int read = curve.Read(ref buf, (int)(startTime * curve.GetFrequency()), buf.Length);
+                int count = 0;
+                for (int x = leftSpacer; x <= curveArea.Width() && (int)((x - leftSpacer) * samplesPerPixel) < read; x++)
+                {
+                    float value = buf[(int)((x - leftSpacer) * samplesPerPixel)];
+                    drawPts[count++].Set(curveArea.Left + x, isoline - (int)(value * yScale * pointsPerCmY));
+                }
+                int size = ConvertPointsToFloats(drawPts, count, drawPtArray);
+                if (size > 0)
+                {
+                    canvas.DrawLines(drawPtArray, 0, size, curvePen);
+                }
+                DrawCurveTitle(i, isoline, helper, curve, canvas);
+            }
+        }
         bool enableFlingScrolling = true;
 
         /// <returns>

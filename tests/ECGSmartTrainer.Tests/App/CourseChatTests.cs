@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using Android.App;
 using Xunit;
 
@@ -94,6 +95,8 @@ namespace ECGSmartTrainer.Tests.App
         [Fact]
         public void OpeningTheChatMarksTheClinicsMessagesRead()
         {
+            // As on the start's UI thread, no context of xunit's: the host's own serves the UI.
+            SynchronizationContext.SetSynchronizationContext(null);
             app.LinkByPin();
             int id = ClinicWrites("Please measure your blood pressure");
             Sync();

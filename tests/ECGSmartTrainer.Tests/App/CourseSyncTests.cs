@@ -140,7 +140,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal("Missed", ((Android.Widget.TextView)Host.Find("trainingStatus[" + row + "]")).Text);
             Assert.Same(Host.Find("trainingStatus[" + row + "]").Parent, Host.Find("trainingNotUploadedStatus").Parent);
             Assert.Throws<InvalidOperationException>(() => Host.Find("trainingNotUploadedStatus[1]"));
-            ((Android.Views.View)Host.Find("trainingDate[" + row + "]").Parent).PerformLongClick();
+            Host.Hold("recyclerView[" + row + "]");
 
             AppFixture.WaitFor(() => Host.Screen().Contains("The session has changes that are not uploaded yet"));
             // Uploaded at once, not after the retry's 30 s wait.

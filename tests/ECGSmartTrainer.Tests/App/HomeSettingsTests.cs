@@ -187,6 +187,8 @@ namespace ECGSmartTrainer.Tests.App
                 Host.Tap("emulationFilesList[" + index + "]");
 
                 AppFixture.WaitFor(() => HomeKit.ScreenLines().Contains("TextView #verificationCompleteText \"Verification complete\""), 60000);
+                // The bar's range is widened by 40 dp each side of the laid-out bar: 80 px of 1080.
+                Assert.Contains("ProgressBar #analysisProgress \"100/107\"", HomeKit.ScreenLines());
                 string result = Directory.GetDirectories(Host.AppContext.FilesDir.AbsolutePath, "ann-*")
                     .Select(d => Path.Combine(d, "rec01.txt")).Single(File.Exists);
                 string[] beats = File.ReadAllLines(result);

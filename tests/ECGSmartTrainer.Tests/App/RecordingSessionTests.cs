@@ -61,6 +61,14 @@ namespace ECGSmartTrainer.Tests.App
                 RecordingKit.Until(() => RecordingKit.ShownEcg().Max() > 0.8);
                 Assert.InRange(RecordingKit.ShownEcg().Max(), 0.8, 1.6);
                 var ecgView = (CurveViewer)Host.Find("curveViewer");
+                // The view draws that trace, and each curve keeps to its own row.
+                string picture = Path.Combine(app.DataDir, "preview.png");
+                Host.RenderToPng(ecgView, picture);
+                using (var drawn = SkiaSharp.SKBitmap.Decode(picture))
+                {
+                    int traceRows = Enumerable.Range(0, drawn.Height).Count(y => Enumerable.Range(0, drawn.Width).Any(x => drawn.GetPixel(x, y).Red < 100));
+                    Assert.InRange(traceRows, 10, drawn.Height / 2);
+                }
 
                 // Back on the contact page the recorder sends no more ECG.
                 Host.PressMenuItem("1");
@@ -157,7 +165,7 @@ namespace ECGSmartTrainer.Tests.App
                 RecordingKit.StartRecording();
                 RecordingKit.Until(() => RecordingKit.Text("textViewHR") == "75", 15000);
                 Host.Tap("eventBtn");
-                Host.Find("eventBtn").PerformLongClick();
+                Host.Hold("eventBtn");
                 Host.Type("txtMessage", "short of breath");
                 Host.Tap("btnOk");
                 Host.Tap("txtData");

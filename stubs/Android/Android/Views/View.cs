@@ -1,4 +1,4 @@
-// Stand-in for the Android host: Android.Views.View and ViewGroup, a plain view tree without layout passes.
+// Stand-in for the Android host: Android.Views.View and ViewGroup, a plain view tree whose views fill their parent.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -273,6 +273,22 @@ namespace Android.Views
             }
         }
 
+        /// <summary>A plain layout pass: the view and each child that is not gone fill the given size.</summary>
+        internal void LayoutTree(int width, int height)
+        {
+            Layout(width, height);
+            if (this is ViewGroup group)
+            {
+                foreach (View child in group.Children)
+                {
+                    if (child.Visibility != ViewStates.Gone)
+                    {
+                        child.LayoutTree(width, height);
+                    }
+                }
+            }
+        }
+
         internal void Collect(int id, List<View> found)
         {
             if (Id == id && Visibility == ViewStates.Visible)
@@ -353,6 +369,19 @@ namespace Android.Views
         internal virtual IReadOnlyList<View> Children
         {
             get { return children.ToArray(); }
+        }
+
+        /// <summary>Draws the view, then each visible child over it.</summary>
+        public override void Draw(Canvas canvas)
+        {
+            base.Draw(canvas);
+            foreach (View child in Children)
+            {
+                if (child.Visibility == ViewStates.Visible)
+                {
+                    child.Draw(canvas);
+                }
+            }
         }
 
         internal virtual void AddView(View child)

@@ -76,6 +76,7 @@ namespace AndroidX.Fragment.App
         internal FragmentManager ChildManagerOrNull
         {
             get { return childManager; }
+            set { childManager = value; }
         }
 
         public string GetString(int resId)
@@ -119,7 +120,14 @@ namespace AndroidX.Fragment.App
         public void RequestPermissions(string[] permissions, int requestCode)
         {
             Permission[] granted = permissions.Select(p => Host.IsRefused(p) ? Permission.Denied : Permission.Granted).ToArray();
-            Host.Post(() => OnRequestPermissionsResult(requestCode, permissions, granted), 0);
+            // As on Android, the result reaches the fragment that asked only while it is added.
+            Host.Post(() =>
+            {
+                if (IsAdded)
+                {
+                    OnRequestPermissionsResult(requestCode, permissions, granted);
+                }
+            }, 0);
         }
 
         public virtual void OnAttach(Context context)
@@ -477,7 +485,11 @@ namespace AndroidX.Fragment.App
                         break;
                     case FragmentState.Attached:
                         f.State = FragmentState.None;
+                        f.ChildManagerOrNull?.MoveAll();
                         f.OnDetach();
+                        // As on Android, a fragment that is gone loses its children: added again,
+                        // it starts with a new child manager.
+                        f.ChildManagerOrNull = null;
                         break;
                 }
             }
