@@ -26,8 +26,9 @@ namespace MelraVex.ECG
         /// <param name="fixedQRSE">Заданный конец QRS или -1.</param>
         /// <param name="fixedTE">Заданный конец T или -1.</param>
         /// <param name="rPeakTime">Время R-пика от начала сигналов (сек).</param>
+        /// <param name="previousTEnd">Конец зубца T предыдущего кардиоцикла от начала сигналов (сек); зубец P ищется не раньше.</param>
         /// <returns>Параметры по каналам (null для неактивных), время в секундах от начала сигналов.</returns>
-        public QRSParams[] Detect(float[][] signals, QRSMarkersSyncType syncType, bool filtering, bool mainsRejection, bool searchPWave, bool searchTWave, int fixedPB, int fixedPE, int fixedQRSB, int fixedQRSE, int fixedTE, double rPeakTime)
+        public QRSParams[] Detect(float[][] signals, QRSMarkersSyncType syncType, bool filtering, bool mainsRejection, bool searchPWave, bool searchTWave, int fixedPB, int fixedPE, int fixedQRSB, int fixedQRSE, int fixedTE, double rPeakTime, double previousTEnd)
         {
             QRSParams[] result = new QRSParams[channels.Length];
             decimatedQRS = new float[channels.Length][];
@@ -87,15 +88,17 @@ namespace MelraVex.ECG
             if ((syncType & QRSMarkersSyncType.SyncQRSBE) != 0)
                 SynchronizeQRSBE(result);
 
-            // P: the largest deviation from the PR level 40 to 300 ms before QRS onset, kept if it
-            // is at least 50 uV and three times the noise above 30 Hz there.
+            // P: the largest deviation from the PR level 40 to 300 ms before QRS onset, but not
+            // before the previous beat's T end, kept if it is at least 50 uV and three times the
+            // noise above 30 Hz there.
             for (int c = 0; c < channels.Length; c++)
             {
                 if (!channels[c])
                     continue;
                 QRSParams par = result[c];
                 int qrsB = (int)(par.QRSB * filteringFrequency + 0.5);
-                int w0 = Math.Max(0, qrsB - (int)(0.3 * filteringFrequency + 0.5));
+                int tEnd = (int)(previousTEnd * sourceFrequency / frequency * filteringFrequency + 0.5);
+                int w0 = Math.Max(Math.Max(0, tEnd), qrsB - (int)(0.3 * filteringFrequency + 0.5));
                 int w1 = qrsB - (int)(0.04 * filteringFrequency + 0.5);
                 if (searchPWave && par.QRSB > 0 && w1 > w0)
                 {

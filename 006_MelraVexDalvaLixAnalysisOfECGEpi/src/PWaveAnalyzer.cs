@@ -124,7 +124,9 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
                 signal[i].Read(begin, signal_local, 0, delta);
                 signals[i] = signal_local;
             }
-            var parameters = qrsAnalyzer.Detect(signals, QRSMarkersSyncType.All, true, false, true, true, -1, -1, -1, -1, -1, deltaTime);
+            // The P search stops at the previous beat's T end.
+            double previousTEnd = (qrsList.Count >= 2) ? qrsList[qrsList.Count - 2].TEnd - (qrsTime - deltaTime) : 0.0;
+            var parameters = qrsAnalyzer.Detect(signals, QRSMarkersSyncType.All, true, false, true, true, -1, -1, -1, -1, -1, deltaTime, previousTEnd);
             
             Interval<double> PBounds_Raw = null;
             if ((parameters[0].PB >= 0) && (parameters[0].PE >= 0))

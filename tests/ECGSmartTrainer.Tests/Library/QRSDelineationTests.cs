@@ -14,12 +14,7 @@ namespace ECGSmartTrainer.Tests.Library
             // The episode analyzer hands every beat to QRSAnalyzer.Detect through PWaveAnalyzer.
             const int fs = 500;
             var beatTimes = SyntheticEcg.Regular(0.5, 0.9, 30);
-            var ecg = SyntheticEcg.Make(beatTimes, fs, 30);
-            var analyzer = new ECGEventAnalyzer(new decimal[] { 0 }, fs);
-            var beats = new List<QRSEventArgs>();
-            analyzer.QRSEvent += (s, e) => beats.Add(e);
-            for (int i = 0; i + fs <= ecg.Length; i += fs)
-                analyzer.Analyze(new[] { ecg.Skip(i).Take(fs).ToArray() }, fs);
+            var beats = Delineate(SyntheticEcg.Make(beatTimes, fs, 30), fs);
 
             Assert.True(beats.Count > 20, $"{beats.Count} beats");
             foreach (var beat in beats.Skip(3))
@@ -31,6 +26,35 @@ namespace ECGSmartTrainer.Tests.Library
                 Assert.InRange(beat.PBounds_Raw.Begin - r, -0.26, -0.18);
                 Assert.InRange(beat.PBounds_Raw.End - r, -0.14, -0.07);
             }
+        }
+
+        [Fact]
+        public void PWaveAt120BpmIsNotTakenFromThePreviousTWave()
+        {
+            // At 120 bpm the previous T wave lies within 300 ms before QRS onset; the true P wave
+            // is 175 to 65 ms before R.
+            const int fs = 250;
+            var beatTimes = SyntheticEcg.Regular(0.5, 0.5, 20);
+            var beats = Delineate(SyntheticEcg.Make(beatTimes, fs, 20, 0.15, 0.12, 0.17), fs);
+
+            Assert.True(beats.Count > 30, $"{beats.Count} beats");
+            foreach (var beat in beats.Skip(3))
+            {
+                double r = beatTimes.OrderBy(t => Math.Abs(t - beat.Time)).First();
+                Assert.InRange(beat.PBounds_Raw.Begin - r, -0.19, -0.16);
+                Assert.InRange(beat.PBounds_Raw.End - r, -0.08, -0.05);
+                Assert.Single(beat.PBounds);
+            }
+        }
+
+        private static List<QRSEventArgs> Delineate(float[] ecg, int fs)
+        {
+            var analyzer = new ECGEventAnalyzer(new decimal[] { 0 }, fs);
+            var beats = new List<QRSEventArgs>();
+            analyzer.QRSEvent += (s, e) => beats.Add(e);
+            for (int i = 0; i + fs <= ecg.Length; i += fs)
+                analyzer.Analyze(new[] { ecg.Skip(i).Take(fs).ToArray() }, fs);
+            return beats;
         }
     }
 }
