@@ -45,6 +45,9 @@ namespace ECGSmartTrainer
         {
             base.OnResume();
             // Coming back from a session or the reason screen, today's plan may have changed.
+            // Trainings made for starts that never began (recording clears their flag) are dropped
+            // first, so the buttons do not offer them.
+            Course.DeleteTemporaryTrainings();
             UpdateView();
         }
 
@@ -67,10 +70,10 @@ namespace ECGSmartTrainer
 
         /// <summary>
         /// TrainingController takes the session to record from the active training id, so the
-        /// chosen session is stored there before preparation starts. A planned start of a Rehab
-        /// course takes today's planned session and marks the type the user picked; other course
-        /// types get theirs from TryGetPlannedTraining. An extra start, and a 6MWT outside a Rehab
-        /// plan, gets a new temporary training.
+        /// chosen session is stored there before preparation starts. A planned start takes its
+        /// session from TryGetPlannedTraining, which for a Rehab course first marks overdue sessions
+        /// missed; a Rehab session also gets the type the user picked. An extra start, and a 6MWT
+        /// outside a Rehab plan, gets a new temporary training.
         /// </summary>
         private void StartPreparing(bool isPlanned, bool isSmwt)
         {
@@ -86,7 +89,7 @@ namespace ECGSmartTrainer
             Training training;
             if (isPlanned && cs.CourseType == CourseType.Rehab)
             {
-                training = Course.SessionPlannedForToday();
+                training = Course.TryGetPlannedTraining();
                 if (training != null)
                 {
                     bool plannedAsSmwt = training.TrainingType == (int)TrainingTypes.Walk6minTraining;

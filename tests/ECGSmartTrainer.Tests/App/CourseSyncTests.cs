@@ -107,17 +107,22 @@ namespace ECGSmartTrainer.Tests.App
         }
 
         [Fact]
-        public void OverdueSessionIsMarkedMissedAndTheChangeUploaded()
+        public void StartingTodaysSessionMarksAnOverdueOneMissedAndUploadsIt()
         {
             app.LinkByPin();
+            HomeKit.GoHome();
+            int todayId = HomeKit.PlannedToday().Id;
             Training overdue = OverdueSession();
 
-            Course.MarkMissedSessions();
+            Host.Tap("btnStartSession");
 
+            AppFixture.WaitFor(() => Host.CurrentActivity is PreparingActivity);
+            Assert.Equal(todayId, HomeKit.ActiveTrainingId);
             Assert.Equal(TrainingStatus.Missed, Repository.GetTraining(overdue.Id).Status);
             Assert.Equal(TrainingStatus.Planned, Repository.GetTrainings().Single(t => t.TrainingId == 102).Status);
             AppFixture.WaitFor(() => (int)CourseKit.ServerGet(app, "trainings-mobile/103")["status"] == (int)TrainingStatus.Missed);
             AppFixture.WaitFor(() => !Repository.SessionHasChangesets(overdue.Guid));
+            CourseKit.GoHome();
             RestoreSession103(app);
         }
 

@@ -181,6 +181,38 @@ namespace ECGSmartTrainer.Tests.App
         }
 
         [Fact]
+        public void BackingOutOfAnExtraSessionLeavesNoSessionPlannedForToday()
+        {
+            app.LinkByPin();
+            HomeKit.GoHome();
+            Training today = HomeKit.PlannedToday();
+            today.Date = DateTime.Today.AddDays(1);
+            Repository.SaveTraining(today);
+            try
+            {
+                Host.PressMenuItem("navigation_settings");
+                Host.PressMenuItem("navigation_home");
+                Host.Tap("btn_start_extra_training");
+                AppFixture.WaitFor(() => Host.CurrentActivity is PreparingActivity);
+
+                Host.Back();
+                AppFixture.WaitFor(() => Host.CurrentActivity is MainActivity);
+
+                string[] lines = HomeKit.ScreenLines();
+                Assert.Contains("Button #btnStartSession \"Start session\" [gone]", lines);
+                Assert.Contains("Button #btnCancel \"Cancel session\" [gone]", lines);
+                Assert.Null(Course.SessionPlannedForToday());
+            }
+            finally
+            {
+                today.Date = DateTime.Today;
+                Repository.SaveTraining(today);
+                Host.PressMenuItem("navigation_settings");
+                HomeKit.GoHome();
+            }
+        }
+
+        [Fact]
         public void PostponingTodaysSessionWithAReasonMovesItToTomorrowOnTheServer()
         {
             app.LinkByPin();
