@@ -5,6 +5,7 @@ using Microcharts.Droid;
 using Newtonsoft.Json;
 using SkiaSharp;
 using System.Collections.Generic;
+using System.Globalization;
 using System;
 using Android.Util;
 using Android.Content;
@@ -283,9 +284,10 @@ namespace ECGSmartTrainer
                 imm.HideSoftInputFromWindow(dialogView.WindowToken, 0);
 
                 if (string.IsNullOrWhiteSpace(spo2Text.Text)) { return; }
-                // Unlike glucose, the parsed double is sent, so its formatting follows the current
-                // culture, e.g. "97.5" may become "97,5".
-                if (!double.TryParse(spo2Text.Text.Replace('.', ','), out double spo2Value)) { return; }
+                // Either separator is read as the decimal point in every culture. Unlike glucose,
+                // the parsed double is sent, so its formatting follows the current culture, e.g.
+                // "97.5" may become "97,5".
+                if (!double.TryParse(spo2Text.Text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double spo2Value)) { return; }
 
                 _viewAdapter.SendMessage($"{spo2Value}", ChatMessageType.SpO2);
 

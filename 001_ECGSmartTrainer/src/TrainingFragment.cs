@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -676,10 +677,9 @@ namespace ECGSmartTrainer
                         return;
                     }
 
-                    // The dot is replaced by a comma before a culture-dependent parse, so a comma
-                    // decimal culture reads input like "97.5". The filter allows at most 2 integer
-                    // digits and 1 decimal.
-                    if (!double.TryParse(spo2Text.Text.Replace('.', ','), out double spo2Value))
+                    // A comma is read as the decimal point, as a dot is, in every culture. The
+                    // filter allows at most 2 integer digits and 1 decimal.
+                    if (!double.TryParse(spo2Text.Text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double spo2Value))
                     {
                         return;
                     }

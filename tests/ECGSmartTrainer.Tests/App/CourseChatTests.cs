@@ -63,9 +63,9 @@ namespace ECGSmartTrainer.Tests.App
 
             Host.Tap("addDataBtn");
             Host.Tap("wrireSpO2DataBtn");
-            Host.Type("Spo2Input", "97");
+            Host.Type("Spo2Input", "96.5");
             Host.Tap("writeDataBtn");
-            Assert.Equal(3, (int)Delivered("97")["type"]);
+            Assert.Equal(3, (int)Delivered("96.5")["type"]);
 
             Host.Tap("addDataBtn");
             Host.Tap("writeGlucoseLevelDataBtn");

@@ -167,7 +167,7 @@ namespace ECGSmartTrainer.Tests.App
                 Host.Tap("btnOk");
                 Host.Tap("txtData");
                 Host.Tap("txtSpO2");
-                Host.Type("txtSpO2", "97");
+                Host.Type("txtSpO2", "96.5");
                 Host.Tap("btnOk");
                 Host.Wait(500);
                 RecordingKit.StopAndFinish();
@@ -177,7 +177,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("UserEvent", notes);
             Assert.Contains("EVT eventText short of breath", notes);
             Assert.Contains("EVT eventBP 135/85", notes);
-            Assert.Contains("EVT eventSpO2 97", notes);
+            Assert.Contains("EVT eventSpO2 96.5", notes);
         }
 
         /// <summary>
