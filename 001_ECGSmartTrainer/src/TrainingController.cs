@@ -738,6 +738,8 @@ namespace ECGSmartTrainer
             _training.Filename = null;
             _training.Breath = null;
             _training.StepCount = null;
+            _training.GeoDistance = null;
+            _training.TrainingEfficiency = null;
             _training.DateStart = null;
 
             ChangesetBuilder cs = new ChangesetBuilder();

@@ -65,6 +65,8 @@ namespace ECGSmartTrainer.Tests.App
                     ["status"] = (int)TrainingStatus.Planned,
                     ["description"] = "Walking, moderate pace",
                     ["duration"] = 30,
+                    ["heart_rate_max"] = 130,
+                    ["heart_rate_min"] = 90,
                     ["training_type"] = 0
                 }
             });

@@ -360,7 +360,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D13: with location sharing on, the fixes of the phone's GPS make the session's route and distance.</summary>
+        /// <summary>D13, B9: with location sharing on, the fixes of the phone's GPS make the session's route and distance, which reach the server with its efficiency.</summary>
         [Fact]
         public void SessionTracksTheRoute()
         {
@@ -385,11 +385,18 @@ namespace ECGSmartTrainer.Tests.App
                     }
                     // A fix too inaccurate to keep.
                     Host.DeliverLocation(new Android.Locations.Location("gps") { Latitude = 55.76, Longitude = 37.6, Altitude = 150, Accuracy = 80, Speed = 1.2f });
-                    Host.Wait(1200);
+                    // The autosave (every 30 s) keeps the distance and efficiency, which then stay unchanged up to the stop.
+                    AppFixture.WaitFor(() => Repository.GetTrainings().Any(t => t.Status == TrainingStatus.Active && t.GeoDistance != null), 40000);
                     RecordingKit.StopAndFinish();
                 }
                 Training session = RecordingKit.LastSession();
                 Assert.InRange(session.GeoDistance ?? 0, 21, 23);
+                JsonNode stored = null;
+                AppFixture.WaitFor(() => Repository.GetTraining(session.Id).TrainingId != 0
+                    && (stored = CourseKit.ServerGet(app, "trainings-mobile/" + Repository.GetTraining(session.Id).TrainingId))["geo_distance"] != null, 20000);
+                Assert.Equal(session.GeoDistance, (int?)stored["geo_distance"]);
+                Assert.NotNull(session.TrainingEfficiency);
+                Assert.Equal(session.TrainingEfficiency, (double?)stored["efficiency"]);
             }
             finally
             {
