@@ -175,7 +175,7 @@ namespace ECGSmartTrainer.Tests.App
                 Host.Tap("btnOk");
                 Host.Tap("txtData");
                 Host.Tap("txtSpO2");
-                Host.Type("txtSpO2", "97");
+                Host.Type("txtSpO2", "96.5");
                 Host.Tap("btnOk");
                 Host.Wait(500);
                 RecordingKit.StopAndFinish();
@@ -185,7 +185,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains("UserEvent", notes);
             Assert.Contains("EVT eventText short of breath", notes);
             Assert.Contains("EVT eventBP 135/85", notes);
-            Assert.Contains("EVT eventSpO2 97", notes);
+            Assert.Contains("EVT eventSpO2 96.5", notes);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D13: with location sharing on, the fixes of the phone's GPS make the session's route and distance.</summary>
+        /// <summary>D13, B9: with location sharing on, the fixes of the phone's GPS make the session's route and distance, which reach the server with its efficiency.</summary>
         [Fact]
         public void SessionTracksTheRoute()
         {
@@ -393,11 +393,18 @@ namespace ECGSmartTrainer.Tests.App
                     }
                     // A fix too inaccurate to keep.
                     Host.DeliverLocation(new Android.Locations.Location("gps") { Latitude = 55.76, Longitude = 37.6, Altitude = 150, Accuracy = 80, Speed = 1.2f });
-                    Host.Wait(1200);
+                    // The autosave (every 30 s) keeps the distance and efficiency, which then stay unchanged up to the stop.
+                    AppFixture.WaitFor(() => Repository.GetTrainings().Any(t => t.Status == TrainingStatus.Active && t.GeoDistance != null), 40000);
                     RecordingKit.StopAndFinish();
                 }
                 Training session = RecordingKit.LastSession();
                 Assert.InRange(session.GeoDistance ?? 0, 21, 23);
+                JsonNode stored = null;
+                AppFixture.WaitFor(() => Repository.GetTraining(session.Id).TrainingId != 0
+                    && (stored = CourseKit.ServerGet(app, "trainings-mobile/" + Repository.GetTraining(session.Id).TrainingId))["geo_distance"] != null, 20000);
+                Assert.Equal(session.GeoDistance, (int?)stored["geo_distance"]);
+                Assert.NotNull(session.TrainingEfficiency);
+                Assert.Equal(session.TrainingEfficiency, (double?)stored["efficiency"]);
             }
             finally
             {
