@@ -5,6 +5,7 @@ using Android.Widget;
 using Android.Text;
 using Android.Views;
 using System;
+using System.Globalization;
 
 namespace ECGSmartTrainer
 {
@@ -87,9 +88,9 @@ namespace ECGSmartTrainer
         {
             var i = new Intent();
             i.PutExtra("value_bp", systolicEdit.Text + '/' + diastolicEdit.Text);
-            // The dot is swapped for a comma before parsing. If parsing fails, spo2 is 0 and the
-            // result is still returned.
-            Double.TryParse(spo2Edit.Text.Replace('.', ','), out double spo2);
+            // A comma is read as the decimal point, as a dot is, in every culture. If parsing
+            // fails, spo2 is 0 and the result is still returned.
+            Double.TryParse(spo2Edit.Text.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double spo2);
             i.PutExtra("value_spo2", spo2);
             // Reads the launching intent again, so distance is added only when the field was
             // shown.

@@ -122,7 +122,9 @@ namespace ECGSmartTrainer.Tests.App
             Host.Wait(100);
             Host.Type("ePasswordText", Pin);
             Host.Tap("eOKButton");
-            WaitFor(() => Repository.GetCourseSettings() != null && Host.Screen().Contains("Course — "));
+            // The link ends by showing the course and enabling the home tab.
+            WaitFor(() => Repository.GetCourseSettings() != null && Host.Screen().Contains("Course — " + Repository.GetCourseSettings().Id)
+                && !Host.Screen().Contains("navigation_home \"Home\" [disabled]"));
             Host.PressMenuItem("navigation_home");
             Host.Wait(100);
         }

@@ -205,7 +205,7 @@ namespace ECGSmartTrainer.Tests.App
                 Host.Tap("buttonStopTraining");
                 Host.PressDialogButton("positive");
                 AppFixture.WaitFor(() => Host.CurrentActivity is BPSpO2DistanceActivity);
-                RecordingKit.AnswerReadings("140", "85", "96", "420");
+                RecordingKit.AnswerReadings("140", "85", "96.5", "420");
                 AppFixture.WaitFor(() => Host.CurrentActivity is BorgScaleActivity);
                 Host.Tap("textView16");
                 Host.Tap("btnOK");
@@ -217,7 +217,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Equal("125/80", session.BloodPressureBefore);
             Assert.Equal(98, session.SaturationBefore);
             Assert.Equal("140/85", session.BloodPressureAfter);
-            Assert.Equal(96, session.SaturationAfter);
+            Assert.Equal(96.5, session.SaturationAfter);
             Assert.Equal(420, session.Distance);
             Assert.Equal(15, session.BorgScale);
             var notes = EDFFile.Load(session.Filename).Annotations.Select(a => a.Text).ToList();
