@@ -13,6 +13,7 @@ namespace AndroidX.ViewPager2.Widget
         private readonly List<OnPageChangeCallback> callbacks = new List<OnPageChangeCallback>();
         private readonly List<AndroidX.Fragment.App.Fragment> pages = new List<AndroidX.Fragment.App.Fragment>();
         private FragmentStateAdapter adapter;
+        private bool pagesPending;
 
         public ViewPager2(Context context) : base(context)
         {
@@ -36,17 +37,25 @@ namespace AndroidX.ViewPager2.Widget
             {
                 adapter = value;
                 CurrentItem = 0;
-                Host.Post(() =>
-                {
-                    pages.Clear();
-                    for (int i = 0; i < adapter.ItemCount; i++)
-                    {
-                        AndroidX.Fragment.App.Fragment page = adapter.CreateFragment(i);
-                        pages.Add(page);
-                        adapter.Manager.AddFragment(this, page);
-                    }
-                }, 0);
+                pagesPending = true;
                 NotifySelected();
+            }
+        }
+
+        /// <summary>As on Android, the pages' fragments are made by the first layout after the adapter is set, before the next message.</summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            if (!pagesPending)
+            {
+                return;
+            }
+            pagesPending = false;
+            pages.Clear();
+            for (int i = 0; i < adapter.ItemCount; i++)
+            {
+                AndroidX.Fragment.App.Fragment page = adapter.CreateFragment(i);
+                pages.Add(page);
+                adapter.Manager.AddFragment(this, page);
             }
         }
 
