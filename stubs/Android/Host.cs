@@ -172,7 +172,7 @@ namespace Android.App
         {
             lock (gate)
             {
-                if (!Notifications.ContainsKey(key))
+                if (!Notifications.TryGetValue(key, out string shown) || shown != notification.ToString())
                 {
                     Records.Add("notification " + key + ": " + notification);
                 }

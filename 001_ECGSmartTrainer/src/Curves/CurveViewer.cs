@@ -754,6 +754,7 @@ namespace ECGSmartTrainer.Curves
         BeforeCurvesDrawer beforeCurvesDrawer;
 
         int monitoringX;
+        double monitoringXFraction;
         int[] monitoringPos;
         Point[] lastPoints;
         int firstMonitoredCurve;
@@ -871,11 +872,13 @@ namespace ECGSmartTrainer.Curves
             }
 
             // Pixels per second of signal is xScale * pointsPerCmX / 10; for example, with xScale
-            // 25 and 63 points per cm that is 157.5 px/s, so 0.1 s of new data gives a 15 px step.
-            // The step is clamped so the write position never passes the right edge of the
-            // monitoring buffer. The time used is currentTime from the last curve processed in the
-            // loop above, not maxTime.
-            int itemX = (int)System.Math.Min((int)(currentTime * (xScale * pointsPerCmX / 10f)), monitoringArea.Width() - monitoringX);
+            // 25 and 63 points per cm that is 157.5 px/s, so 0.1 s of new data gives 15.75 px: a
+            // 15 px step, and the 0.75 px left over is carried into the next step, so the sweep
+            // keeps the signal's time. The step is clamped so the write position never passes the
+            // right edge of the monitoring buffer. The time used is currentTime from the last curve
+            // processed in the loop above, not maxTime.
+            double pixels = currentTime * (xScale * pointsPerCmX / 10f) + monitoringXFraction;
+            int itemX = (int)System.Math.Min((int)pixels, monitoringArea.Width() - monitoringX);
             // With no new pixels to draw, nothing is cleared or redrawn and monitoringX stays
             // where it is.
             if (itemX == 0)
@@ -883,10 +886,11 @@ namespace ECGSmartTrainer.Curves
                 return;
 
             }
+            monitoringXFraction = pixels - (int)pixels;
 
             // The cleared strip reaches 10 px past the new data, so the sweep erases old trace
             // just ahead of the pen.
-            int cleanWidth = (int)System.Math.Min((int)(currentTime * (xScale * pointsPerCmX / 10f)) + 10, monitoringArea.Width() - monitoringX);
+            int cleanWidth = (int)System.Math.Min((int)pixels + 10, monitoringArea.Width() - monitoringX);
 
             Rect src = new Rect(monitoringX, 0, monitoringX + cleanWidth, monitoringArea.Bottom);
             RectF dst = new RectF(monitoringX, 0, monitoringX + cleanWidth, monitoringArea.Bottom);

@@ -62,12 +62,23 @@ namespace ECGSmartTrainer.Tests.App
                 Assert.InRange(RecordingKit.ShownEcg().Max(), 0.8, 1.6);
                 var ecgView = (CurveViewer)Host.Find("curveViewer");
                 // The view draws that trace, and each curve keeps to its own row.
+                Host.Wait(3000);
                 string picture = Path.Combine(app.DataDir, "preview.png");
                 Host.RenderToPng(ecgView, picture);
                 using (var drawn = SkiaSharp.SKBitmap.Decode(picture))
                 {
                     int traceRows = Enumerable.Range(0, drawn.Height).Count(y => Enumerable.Range(0, drawn.Width).Any(x => drawn.GetPixel(x, y).Red < 100));
                     Assert.InRange(traceRows, 10, drawn.Height / 2);
+
+                    // The sweep keeps the signal's time: at 5 mm/s and 125 px/cm the R peaks of
+                    // the 75 bpm input stand 0.8 s * 62.5 px/s = 50 px apart.
+                    Assert.Equal(5f, ecgView.XScale);
+                    int[] top = Enumerable.Range(0, drawn.Width).Select(x => Enumerable.Range(0, drawn.Height / 2).FirstOrDefault(y => drawn.GetPixel(x, y).Red < 100, -1)).ToArray();
+                    int isoline = top.Where(y => y >= 0).GroupBy(y => y).OrderByDescending(g => g.Count()).First().Key;
+                    int[] peaks = Enumerable.Range(1, top.Length - 2)
+                        .Where(x => top[x] >= 0 && top[x] < isoline - 15 && !(top[x - 1] >= 0 && top[x - 1] < isoline - 15)).ToArray();
+                    Assert.True(peaks.Length >= 3, string.Join(",", peaks));
+                    Assert.All(peaks.Zip(peaks.Skip(1), (a, b) => b - a), d => Assert.InRange(d, 48, 52));
                 }
 
                 // Back on the contact page the recorder sends no more ECG.

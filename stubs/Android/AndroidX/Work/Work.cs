@@ -25,16 +25,21 @@ namespace AndroidX.Work
 
     public sealed class Constraints : Java.Lang.Object
     {
+        internal NetworkType RequiredNetworkType { get; private set; }
+
         public sealed class Builder : Java.Lang.Object
         {
+            private readonly Constraints constraints = new Constraints();
+
             public Builder SetRequiredNetworkType(NetworkType networkType)
             {
+                constraints.RequiredNetworkType = networkType;
                 return this;
             }
 
             public Constraints Build()
             {
-                return new Constraints();
+                return constraints;
             }
         }
     }
@@ -91,6 +96,8 @@ namespace AndroidX.Work
 
         internal List<string> Tags { get; } = new List<string>();
 
+        internal Constraints Constraints { get; set; } = new Constraints();
+
         public Guid Id { get; } = Guid.NewGuid();
     }
 
@@ -107,6 +114,7 @@ namespace AndroidX.Work
 
             public Builder SetConstraints(Constraints constraints)
             {
+                request.Constraints = constraints;
                 return this;
             }
 
@@ -351,6 +359,11 @@ namespace AndroidX.Work
                 if (attempt > 0)
                 {
                     await Task.Delay(TimeSpan.FromSeconds(30 * Math.Pow(2, attempt - 1)));
+                }
+                // Work that needs the network waits until the host's network is connected.
+                while (request.Constraints.RequiredNetworkType == NetworkType.Connected && !Android.Net.NetworkInfo.Connected && !entry.Cancelled)
+                {
+                    await Task.Delay(100);
                 }
                 if (entry.Cancelled)
                 {
