@@ -170,13 +170,14 @@ namespace Android.App
         /// <summary>Shows or updates a notification; only a new one is recorded.</summary>
         internal static void Notify(string key, Notification notification)
         {
+            string text = notification.ToString();
             lock (gate)
             {
-                if (!Notifications.TryGetValue(key, out string shown) || shown != notification.ToString())
+                if (!Notifications.TryGetValue(key, out string shown) || shown != text)
                 {
-                    Records.Add("notification " + key + ": " + notification);
+                    Records.Add("notification " + key + ": " + text);
                 }
-                Notifications[key] = notification.ToString();
+                Notifications[key] = text;
                 shownNotifications[key] = notification;
             }
         }
