@@ -167,7 +167,7 @@ namespace Android.App
         /// <summary>The notifications now shown, by id (or tag/id), with their text.</summary>
         public static readonly Dictionary<string, string> Notifications = new Dictionary<string, string>();
 
-        /// <summary>Shows or updates a notification; only a new one is recorded.</summary>
+        /// <summary>Shows or updates a notification; a new one, or one whose text changed, is recorded.</summary>
         internal static void Notify(string key, Notification notification)
         {
             string text = notification.ToString();
