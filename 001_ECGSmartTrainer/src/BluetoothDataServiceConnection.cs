@@ -127,13 +127,13 @@ namespace ECGSmartTrainer
         }
         public DateTime? StopWalking
         {
-            get => Binder.StopWalkingTime;
+            get => Binder?.StopWalkingTime;
             set => Binder.StopWalkingTime = value;
         }
 
         public bool StopWalkingDialogsStarted
         {
-            get => Binder.StopWalkingDialogsStarted;
+            get => Binder != null && Binder.StopWalkingDialogsStarted;
             set => Binder.StopWalkingDialogsStarted = value;
         }
     }
