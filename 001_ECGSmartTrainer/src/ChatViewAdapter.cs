@@ -379,10 +379,10 @@ namespace ECGSmartTrainer
             {
                 foreach (var m in msgs)
                 {
-                    // A divider is inserted before the first message and at each change of
+                    // A divider is inserted before the first dated message and at each change of
                     // calendar day. This depends on the repository returning messages in time
                     // order.
-                    if (prevDt == null || (m.CreatedAt != null && IsFromAnotherDay((DateTime)prevDt, (DateTime)m.CreatedAt)))
+                    if (m.CreatedAt != null && (prevDt == null || IsFromAnotherDay((DateTime)prevDt, (DateTime)m.CreatedAt)))
                     {
                         prevDt = new DateTime(((DateTime)m.CreatedAt).Year, ((DateTime)m.CreatedAt).Month, ((DateTime)m.CreatedAt).Day);
                         var dayDivider = new ChatViewItem(ChatViewItemType.DaysDivider, prevDt.Value.ToString("d MMMM"), null);
