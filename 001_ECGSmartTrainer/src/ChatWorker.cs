@@ -95,7 +95,7 @@ namespace ECGSmartTrainer
 
             WorkManager.GetInstance(Android.App.Application.Context)
                 .EnqueueUniqueWork("dalnodex_chat",
-                ExistingWorkPolicy.Keep,
+                ExistingWorkPolicy.AppendOrReplace,
                 workRequest);
         }
 

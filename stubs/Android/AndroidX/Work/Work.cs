@@ -20,7 +20,8 @@ namespace AndroidX.Work
     {
         Replace = 0,
         Keep = 1,
-        Append = 2
+        Append = 2,
+        AppendOrReplace = 3
     }
 
     public sealed class Constraints : Java.Lang.Object
@@ -286,7 +287,7 @@ namespace AndroidX.Work
                 {
                     return;
                 }
-                bool append = existingWorkPolicy == ExistingWorkPolicy.Append && old != null && !old.State.IsFinished;
+                bool append = (existingWorkPolicy == ExistingWorkPolicy.Append || existingWorkPolicy == ExistingWorkPolicy.AppendOrReplace) && old != null && !old.State.IsFinished;
                 for (Unique e = append ? null : old; e != null; e = e.Previous)
                 {
                     e.Cancelled = true;
