@@ -805,7 +805,7 @@ namespace ECGSmartTrainer
             return new SyncResult(SyncResultCode.OK, "");
         }
         /// <summary>
-        /// Only messages created after the newest synced message are requested, formatted as local
+        /// Only messages created after the newest synced message are requested, formatted as UTC
         /// "yyyy-MM-dd HH:mm:ss". With no synced message yet, all messages are fetched.
         /// </summary>
         public async static Task<SyncResult> SyncChat()
@@ -817,7 +817,7 @@ namespace ECGSmartTrainer
 
             HttpResponseMessage syncMessagesResponse;
             if (lastSyncedDate != null)
-                syncMessagesResponse = await WebHelper.MakeGetRequest("messages_mobile?$limit=-1&createdAt[$gt]=" + Uri.EscapeUriString(lastSyncedDate.Value.ToString("yyyy-MM-dd HH:mm:ss")), true);
+                syncMessagesResponse = await WebHelper.MakeGetRequest("messages_mobile?$limit=-1&createdAt[$gt]=" + Uri.EscapeUriString(lastSyncedDate.Value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss")), true);
             else
                 syncMessagesResponse = await WebHelper.MakeGetRequest("messages_mobile?$limit=-1", true);
 

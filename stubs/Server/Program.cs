@@ -484,7 +484,7 @@ namespace CourseServer
 
             // ---- chat ----
 
-            // $limit=-1, optionally createdAt[$gt]=<yyyy-MM-dd HH:mm:ss> (the phone's local time).
+            // $limit=-1, optionally createdAt[$gt]=<yyyy-MM-dd HH:mm:ss> in UTC.
             app.MapGet("/api/messages_mobile", (HttpRequest request) =>
             {
                 lock (gate)
@@ -492,7 +492,7 @@ namespace CourseServer
                     var refused = CheckAuth(request);
                     if (refused != null)
                         return refused;
-                    DateTime? after = ParseTime(JsonValue.Create((string)request.Query["createdAt[$gt]"]), true);
+                    DateTime? after = ParseTime(JsonValue.Create((string)request.Query["createdAt[$gt]"]), false);
                     var result = new JsonArray();
                     foreach (JsonObject m in List("messages").OfType<JsonObject>())
                     {
