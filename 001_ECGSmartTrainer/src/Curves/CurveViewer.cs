@@ -1650,7 +1650,7 @@ namespace ECGSmartTrainer.Curves
 
             // The live trace is redrawn only when monitoring was started at some point, since
             // monitoringPos is created only then.
-            if (curveArea.Height() > 0 && monitoringPos != null)
+            if (curveArea.Height() > 0 && monitoringPos != null && monitoringPos.Length >= cs.GetCount())
             {
                 RecreateBackgroundBufferWithCurves();
             }
@@ -1781,10 +1781,11 @@ namespace ECGSmartTrainer.Curves
         /// <param name="enablePageSwipe">True To Enable And False To Disable</param>
         public void SetEnablePageSwipe(bool enablePageSwipe)
         {
-            // The buffers are rebuilt before the flag is changed, so they are built with the old
+            // The flag is changed before the buffers are rebuilt, so they are built with the new
             // paging setting.
             if (enablePageSwipe != this.enablePageSwipe)
             {
+                this.enablePageSwipe = enablePageSwipe;
                 monitoringBuffer = null;
 
                 CheckMonitoringBuffer();
@@ -2166,11 +2167,10 @@ namespace ECGSmartTrainer.Curves
                 {
                     firstCurveOnPage = 0;
                 }
-                // With fewer curves than curvesPerPage this gives a negative value; the later
-                // check against 0 does not run again here.
+                // With fewer curves than curvesPerPage the first curve stays at 0.
                 if (firstCurveOnPage > cs.GetCount() - curvesPerPage)
                 {
-                    firstCurveOnPage = cs.GetCount() - curvesPerPage;
+                    firstCurveOnPage = System.Math.Max(0, cs.GetCount() - curvesPerPage);
                 }
 
                 verticalShift = 0;
