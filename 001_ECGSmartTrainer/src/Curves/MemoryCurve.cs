@@ -140,8 +140,8 @@ namespace ECGSmartTrainer.Curves
                     if (count > (dataLength - index))
                         count = dataLength - index;
 
-                    // When the target is too small, nothing is copied, but count is still returned
-                    // after the exception is logged.
+                    // When the target is too small, nothing is copied and 0 is returned after the
+                    // exception is logged.
                     if (buffer.Length < count)
                         throw new Java.Nio.BufferOverflowException();
 
@@ -151,6 +151,7 @@ namespace ECGSmartTrainer.Curves
             catch(Java.Nio.BufferOverflowException e)
             {
                 Console.WriteLine(e.Message);
+                count = 0;
             }
 
             return count;
