@@ -93,9 +93,12 @@ namespace ECGSmartTrainer
         public override void OnSaveInstanceState(Bundle outState)
         {
             base.OnSaveInstanceState(outState);
-            // This assumes a training has been set, either through SetTraining before the fragment
-            // is shown or restored in OnCreate.
-            outState.PutInt(TRAINING_DATA_KEY, training.Id);
+            // The id is saved only when a training has been set, either through SetTraining before
+            // the fragment is shown or restored in OnCreate.
+            if (training != null)
+            {
+                outState.PutInt(TRAINING_DATA_KEY, training.Id);
+            }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
