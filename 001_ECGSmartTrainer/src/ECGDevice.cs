@@ -340,6 +340,7 @@ namespace ECGSmartTrainer
                 {
                     // Emptying the electrode array first lets SetElectrodes fill it from scratch
                     // for the new mode.
+                    monitoringMode = value;
                     Array.Resize<ECGElectrode>(ref electrodes, 0);
                     SetElectrodes();
                     Array.Resize<bool>(ref electrodeBreaks, electrodes.Length);
@@ -350,7 +351,6 @@ namespace ECGSmartTrainer
                     {
                         electrodeBreaks[i] = false;
                     }
-                    monitoringMode = value;
                     return;
                 }
                 throw new ECGDeviceException("Invalid mode");
