@@ -285,12 +285,14 @@ namespace ECGSmartTrainer
         /// </summary>
         public override void Draw(Canvas canvas)
         {
-            back.SetBounds(0, 0, back.IntrinsicWidth, back.IntrinsicHeight);
+            int backWidth = back.IntrinsicWidth > 0 ? back.IntrinsicWidth : Width - PaddingLeft - PaddingRight;
+            int backHeight = back.IntrinsicHeight > 0 ? back.IntrinsicHeight : Height - PaddingTop - PaddingBottom;
+            back.SetBounds(0, 0, backWidth, backHeight);
             canvas.Save();
-            float scaleY = ((float)Height - PaddingTop - PaddingBottom) / back.IntrinsicHeight;
+            float scaleY = ((float)Height - PaddingTop - PaddingBottom) / backHeight;
             // The same factor is used on both axes, and it is the smaller fit, so the aspect ratio
             // is preserved.
-            float scaleX = Math.Min(((float)Width - PaddingLeft - PaddingRight) / back.IntrinsicWidth, scaleY);
+            float scaleX = Math.Min(((float)Width - PaddingLeft - PaddingRight) / backWidth, scaleY);
             // Dividing by scaleX keeps the stroke's on-screen width constant after canvas.Scale.
             circlepaintOuterGreen.StrokeWidth = pointStrokeWidth * scalePoints / scaleX;
             circlepaintOuterRed.StrokeWidth = pointStrokeWidth * scalePoints / scaleX;
@@ -298,9 +300,9 @@ namespace ECGSmartTrainer
             circlepaintOuterGrey.StrokeWidth = pointStrokeWidth * scalePoints / scaleX;
 
             var xOffset = 0;
-            if (back.IntrinsicWidth * scaleX < Width - PaddingLeft - PaddingRight)
+            if (backWidth * scaleX < Width - PaddingLeft - PaddingRight)
             {
-                xOffset = (int)(Width - PaddingLeft - PaddingRight - back.IntrinsicWidth * scaleX) / 2;
+                xOffset = (int)(Width - PaddingLeft - PaddingRight - backWidth * scaleX) / 2;
             }
 
             canvas.Translate(PaddingLeft + xOffset, PaddingTop);
