@@ -421,6 +421,7 @@ namespace ECGSmartTrainer
         protected override void OnDestroy()
         {
             Log.Debug(TAG, "Activity has been destroyed");
+            LocaleChangeReceiver.localeChangeHandler -= Locale_onChange;
             base.OnDestroy();
         }
 
@@ -656,7 +657,6 @@ namespace ECGSmartTrainer
         private void StorageManager_Run()
         {
             Intent storageManager = new Intent(Android.OS.Storage.StorageManager.ActionManageStorage);
-            storageManager.AddFlags(ActivityFlags.NewTask);
             StartActivityForResult(storageManager, MANAGE_STORAGE_ACTIVITY_RESULT);
         }
 
