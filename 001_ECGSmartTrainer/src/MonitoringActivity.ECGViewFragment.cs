@@ -232,9 +232,9 @@ namespace ECGSmartTrainer
             int c = channelsCount;
             for (int i = 0; i < c; i++)
             {
-                // Each curve keeps 15 units of history at a fixed 250.0 rate regardless of
-                // samplingFrequency, in a round buffer that overwrites old samples.
-                MemoryCurve curve = new MemoryCurve(15, CurveUnits.CURVE_YUNITS_MV, 250.0f, GetChannelName(i));
+                // Each curve keeps 15 units of history at samplingFrequency, in a round buffer
+                // that overwrites old samples.
+                MemoryCurve curve = new MemoryCurve(15, CurveUnits.CURVE_YUNITS_MV, (float)samplingFrequency, GetChannelName(i));
                 curve.SetHardwareChannel(i);
                 curve.SetRoundBuffer(true);
                 curves.Add(curve);
