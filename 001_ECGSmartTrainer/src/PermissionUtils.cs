@@ -64,10 +64,16 @@ namespace ECGSmartTrainer
         }
 
         /// <summary>
-        /// Either set is enough, because a device only ever receives the request for one of them.
+        /// From API 31 (S) on, the Bluetooth set is required; below it, either set is enough,
+        /// because a device only ever receives the request for one of them.
         /// </summary>
         public static bool HasAllPermissions(Context context)
         {
+            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.S)
+            {
+                return HasBluetoothPermissions(context);
+            }
+
             return HasLocationPermissions(context) || HasBluetoothPermissions(context);
         }
 
