@@ -643,9 +643,11 @@ namespace ECGSmartTrainer
             {
                 if (courseResult.StatusCode == HttpStatusCode.OK)
                 {
-                    var headerValues = courseResult.Headers.GetValues("Dalnodex-Api-Version");
                     int serverApiVersion = 2;
-                    Int32.TryParse(System.Linq.Enumerable.First(headerValues), out serverApiVersion);
+                    if (courseResult.Headers.TryGetValues("Dalnodex-Api-Version", out var headerValues) && Int32.TryParse(System.Linq.Enumerable.FirstOrDefault(headerValues), out var parsedApiVersion))
+                    {
+                        serverApiVersion = parsedApiVersion;
+                    }
                     Course.ServerApiVersion = serverApiVersion;
                     string rawCourseResult = await courseResult.Content.ReadAsStringAsync();
                     JObject joData = JObject.Parse(rawCourseResult);
