@@ -205,15 +205,17 @@ namespace ECGSmartTrainer
             var savedDeviceName = Preferences.Get(Resources.GetText(Resource.String.pref_key_device_category_list), string.Empty);
             if (!ECGDevice.IsSupportedDevice(savedDeviceName))
             {
-                // Thrown from an async void method, so it is not caught by the caller and reaches
-                // the synchronization context.
-                throw new ECGDeviceException("Unknown device");
+                // Reported to the user here, since nothing above an async void method can catch
+                // an exception.
+                ShowError("Unknown device");
+                return;
             }
 
             var savedDeviceAddress = Preferences.Get(Resources.GetText(Resource.String.pref_key_device_category_address), string.Empty);
             if (string.IsNullOrEmpty(savedDeviceAddress))
             {
-                throw new ECGDeviceException("Device address is empty");
+                ShowError("Device address is empty");
+                return;
             }
 
             if (savedDeviceName.Contains(PolySpectrum8EX.GetName()))
