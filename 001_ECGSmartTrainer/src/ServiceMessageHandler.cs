@@ -98,11 +98,13 @@ namespace ECGSmartTrainer
                     }
                     break;
 
-                // Both step messages go to onStepRateCalculated, so Arg1 carries a rate or a count
+                // Each step message goes to its own event, so Arg1 carries a rate or a count
                 // depending on the message type.
                 case TrainingMessage.STEP_RATE:
-                case TrainingMessage.STEP_COUNT:
                     onStepRateCalculated?.Invoke(msg.Arg1);
+                    break;
+                case TrainingMessage.STEP_COUNT:
+                    onStepCountUpdated?.Invoke(msg.Arg1);
                     break;
 
                 case TrainingMessage.TRAINING_EVENT_HAPPENED:
