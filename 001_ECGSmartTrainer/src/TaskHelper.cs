@@ -183,7 +183,7 @@ namespace ECGSmartTrainer
                 // listeners.
                 OnOnlineResult?.Invoke(response, "");
 
-                return response.StatusCode == System.Net.HttpStatusCode.Created ? TASK_SUCCESS : TASK_SUCCESS;
+                return response.StatusCode == System.Net.HttpStatusCode.Created ? TASK_SUCCESS : TASK_FAILURE;
             }
             catch (Exception e)
             {
