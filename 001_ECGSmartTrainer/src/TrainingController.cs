@@ -244,7 +244,7 @@ namespace ECGSmartTrainer
             _episodesStorage = new EpisodesStorage();
 
             // Analyzers are created only for a Planned training. Any other status leaves them
-            // null, and Start later dereferences _stepAnalyzer for HardShell and emulator devices.
+            // null here, and Start creates the step analyzer later if it is missing.
             if (_training.Status == TrainingStatus.Planned)
             {
                 _startDuration = 0;
@@ -374,6 +374,9 @@ namespace ECGSmartTrainer
             _device.ReconnectTrialFailed += this.Device_ReconnectTrialFailed;
             _device.ReconnectStopped += this.Device_ReconnectStopped;
             _device.ElectrodeBreaked += this.Device_ElectrodeBreaked;
+
+            if (_stepAnalyzer == null)
+                _stepAnalyzer = new StepAnalyzer();
 
             if (_device is HardShell)
             {
@@ -583,8 +586,8 @@ namespace ECGSmartTrainer
                 int TrainingTimeM = (int)(TrainingTime / 60);
                 int TrainingTimeS = (int)(TrainingTime) - (TrainingTimeM * 60);
 
-                // _ecgAnalyzer is dereferenced without a null check when sound is on.
-                string heartRate = _ecgAnalyzer.LastHR.ToString();
+                // Without an ECG analyzer the heart rate is left empty.
+                string heartRate = _ecgAnalyzer?.LastHR.ToString() ?? "";
                 string doubleKickText = string.Format("{0} minutes {1} seconds", TrainingTimeM, TrainingTimeS);
 
                 // In Russian the nouns are declined to agree with the number, for example 2 минуты
@@ -1127,7 +1130,8 @@ namespace ECGSmartTrainer
             // ECG samples are grouped into packets of at least ECG_DATA_MAX_LENGTH samples per
             // channel. For example, packets of 100 samples make an upload on every third call,
             // with 300 samples per channel.
-            if (_ecgDataBuf[0] != null &&
+            if (_ecgDataBuf.Length > 0 &&
+                _ecgDataBuf[0] != null &&
                 _ecgDataBuf[0].Length >= ECG_DATA_MAX_LENGTH)
             {
                 _lastECGUploadTime = DateTime.Now;
