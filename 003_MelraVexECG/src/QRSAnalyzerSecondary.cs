@@ -847,7 +847,7 @@ namespace MelraVex.ECG
                 else if (Elist.Count == 1)
                 {
                     for (int k = 0; k < resultQRSParams.Length; k++)
-                        if (resultQRSParams[k] != null && resultQRSParams[k].TE > 0)
+                        if (result[k])
                         {
                             for (int j = 0; j < resultQRSParams.Length; j++)
                                 if (resultQRSParams[j] != null)
