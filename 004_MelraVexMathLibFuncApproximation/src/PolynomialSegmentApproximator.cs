@@ -49,7 +49,7 @@ namespace MelraVex.MathLib.FuncApproximation
 			// segment.
 			if (multipliedWindow) // умножение на окно
 			{ 
-				var window = fillWindow(segmentLength / 2);
+				var window = fillWindow((segmentLength + 1) / 2);
 				for (int o = 0; o <= order; o++)
 					for (int t = 0; t < segmentLength; t++)
 						basis_orig[o][t] *= window[t];
