@@ -80,10 +80,11 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
                     {
                         // Matches closer than tolerance are one P wave; the stronger replaces the
                         // previous one, the weaker is skipped.
+                        bool replacesLast = false;
                         if (lastPeak != null && peak.Item1 - lastPeak.Item1 < tolerance)
                         {
                             if (peak.Item2 < lastPeak.Item2) continue;
-                            else qrs.PBounds.RemoveAt(qrs.PBounds.Count - 1);
+                            else replacesLast = true;
                         }
                         double pBegin = peak.Item1 / samplingRate;
                         double pInterval = pWaveTemplate.Length / samplingRate;
@@ -93,6 +94,7 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
                         // similarity is at least 0.8.
                         if ((0.07 > intervalPRS) || (intervalPRS > 0.2))
                             if (peak.Item2 < 0.8) continue;
+                        if (replacesLast) qrs.PBounds.RemoveAt(qrs.PBounds.Count - 1);
                         qrs.PBounds.Add(new Interval<double>(timeBegin, timeEnd));
                         lastPeak = peak;
                     }
