@@ -141,9 +141,9 @@ namespace MelraVex.DalvaLix.AnalysisOfECGEpisodes
                 long p1b = extremums[index].Time;
                 long p1e = extremums[index + 1].Time;
                 int L = (int)(p1e - p1b) + 1;
-                // A wave must be 2 samples up to 250 ms long. This also keeps index L inside
-                // templates.
-                if (L < 2 || L > maxTemplateLength) continue;
+                // A wave must be at least 2 samples and longer than the 5 ms step, up to 250 ms
+                // long. This also keeps index L inside templates.
+                if (L < 2 || L <= this.dt || L > maxTemplateLength) continue;
 
                 var wave = new float[L];
                 signal.Read(p1b, wave, 0, L);
