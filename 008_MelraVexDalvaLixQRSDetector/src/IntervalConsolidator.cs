@@ -87,12 +87,12 @@ namespace MelraVex.DalvaLix.QRSDetector
         }
 
         /// <summary>
-        /// Clears only the open gap; currentIndex is kept, so the source must not be rewound behind
-        /// it.
+        /// Clears the open gap and restarts reading at the current source position.
         /// </summary>
         public void Reset()
         {
             gapLength = 0;
+            currentIndex = source.Position;
         }
     }
 }
