@@ -18,9 +18,8 @@ namespace MelraVex.DalvaLix.QRSDetector
             double B = 1/(2*sigma*sigma);
             double[] result = new double[2*winRadius+1];
             double t = A;
-            // The loop stops before i == winRadius, so the two outermost taps and the centre tap
-            // stay 0.
-            for (int i = 1; i < winRadius; ++i)
+            // The loop covers i = 0..winRadius, so every tap, the centre one included, is set.
+            for (int i = 0; i <= winRadius; ++i)
             {
                 t = A*Math.Exp(-B*i*i);
                 result[winRadius - i] = t;
@@ -85,12 +84,12 @@ namespace MelraVex.DalvaLix.QRSDetector
                 int t = winRadius - (int)totalCount;
                 if (t > 0) 
                     filter.DoMuteFilter(srcData, srcIndex, t);
-                // Example with totalCount 5 and count 100: t = 15, totalCount becomes 5 + 85 = 90,
-                // and that count is returned.
-                totalCount += count - t;
+                // Example with totalCount 5 and count 100: t = 15, totalCount becomes 5 + 100 = 105,
+                // and 100 - 15 = 85 written samples are returned.
+                totalCount += count;
                 
                 filter.DoFilter(srcData, dstData, srcIndex + t, dstIndex, count - t);
-                return (int)totalCount;
+                return count - t;
             }
             
             filter.DoFilter(srcData, dstData, srcIndex, dstIndex, count);
