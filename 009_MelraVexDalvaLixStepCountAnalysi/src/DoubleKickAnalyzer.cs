@@ -86,9 +86,9 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
 
             if (duration > minEventTimeWindow)
             {
-                // Gives the absolute time of the first marked sample only while count equals the
-                // number of samples in the buffer; once the buffer slides, this is no longer true.
-                var correctedBeginTimestamp = (count - positioveValuesIndexes[0]) / SamplingFrequency;
+                // Gives the absolute time of the first marked sample; the buffer ends at the current
+                // sample, so its start is count - buffer.Count + 1.
+                var correctedBeginTimestamp = (count - buffer.Count + 1 + positioveValuesIndexes[0]) / SamplingFrequency;
                 OnDoubleKick?.Invoke(this, new DoubleKickEventArgs(correctedBeginTimestamp, duration));
                 // Clearing the buffer keeps the same marks from firing a second event on the next
                 // marked sample.
