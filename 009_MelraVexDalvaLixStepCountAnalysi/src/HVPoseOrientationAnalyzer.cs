@@ -141,10 +141,12 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
                 {
                     CurrentAngle = CalcCurrentAngle(accX, accY, accZ);
 
-                    // binCount only grows while tilted and is reset only on the return to
-                    // vertical, so scattered tilted samples also add up.
+                    // binCount grows while tilted and, in the vertical pose, is reset by any
+                    // sample that is not tilted, so only a continuous tilt adds up.
                     if (CurrentAngle > AngleThresholdH)
                         binCount++;
+                    else if (!IsHorizontalOrientation)
+                        binCount = 0;
 
                     if (binCount > eventSamplesCount)
                     {
