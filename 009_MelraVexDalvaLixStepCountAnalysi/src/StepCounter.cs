@@ -88,10 +88,11 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
         public event PauseHandler OnPauseDetected;
 
         /// <summary>
-        /// These are static, so creating a counter with a different frequency changes the cutoff
-        /// and threshold for every instance.
+        /// These are static and shared; each counter keeps its own copy of the frequency and
+        /// threshold taken at construction.
         /// </summary>
         protected static float minStepThreshold = 0.04f, maxStepThreshold = 0.38f, magnitudeTreshold, frequency, cutFreq;
+        private float sampleFrequency, stepMagnitudeThreshold;
         protected int stepSamplesCnt;
         protected long timeIndex, count;
         protected double[][] coefs;
@@ -135,6 +136,8 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
         )
         {
             Init(frequency);
+            sampleFrequency = StepCounter.frequency;
+            stepMagnitudeThreshold = magnitudeTreshold;
 
             rhythm = 0.0f;
             count = 0;
@@ -176,7 +179,7 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
             {
                 // The central difference of the filtered magnitude marks rising samples as 1; the
                 // end samples copy their neighbours.
-                result2[i] = ((tmp[i + 1] - tmp[i - 1]) < magnitudeTreshold) ? 0 : 1;
+                result2[i] = ((tmp[i + 1] - tmp[i - 1]) < stepMagnitudeThreshold) ? 0 : 1;
             }
             result2[0] = result2[1];
             result2[result2.Length - 1] = result2[result2.Length - 2];
@@ -186,7 +189,7 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
         protected void PushStep()
         {
             //Adding a new step info to a history
-            history.Append(new StepInfo(timeIndex, stepSamplesCnt, frequency));
+            history.Append(new StepInfo(timeIndex, stepSamplesCnt, sampleFrequency));
             if (history.Count > 1)
             {
                 //Calculate a rhythm
@@ -245,35 +248,35 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
                     if (fltr[i] == 0)
                     {
                         // A step is accepted only if it lasts more than 0.04 s and less than 0.38
-                        // s; a longer run stays counted until a packet ends with a run of the
-                        // right length.
-                        if (CheckStepLength(stepSamplesCnt / frequency, minStepThreshold, maxStepThreshold))
+                        // s; a run of any other length is discarded.
+                        if (CheckStepLength(stepSamplesCnt / sampleFrequency, minStepThreshold, maxStepThreshold))
                         {
                             PushStep();
-                            stepSamplesCnt = 0;
                         }
+                        stepSamplesCnt = 0;
                     }
                 }
 
                 if (fltr[i] > 0)
                 {
                     // Advances both i and timeIndex inside the run, so the outer loop's own
-                    // increments also move past the sample that ended the run.
+                    // increments then move past the sample that ended the run.
                     while (i < fltr.Length)
                     {
-                        if (fltr[i++] == 0)
+                        if (fltr[i] == 0)
                             break;
 
                         stepSamplesCnt++;
                         timeIndex++;
+                        i++;
                     }
 
                     // A run still open at the end of the packet keeps stepSamplesCnt, and the next
                     // packet continues counting it.
-                    if (i == fltr.Length || fltr[i] != 0)
+                    if (i == fltr.Length)
                         break;  //Packet is ended but a step is not
 
-                    if (CheckStepLength(stepSamplesCnt / frequency, minStepThreshold, maxStepThreshold))
+                    if (CheckStepLength(stepSamplesCnt / sampleFrequency, minStepThreshold, maxStepThreshold))
                         PushStep();
 
                     stepSamplesCnt = 0;
@@ -283,7 +286,7 @@ namespace MelraVex.DalvaLix.StepCountAnalysis
             {
                 // Pause is signalled once per walking period: rhythm is cleared here and becomes
                 // positive again only after a new step.
-                if (((timeIndex / frequency) - history.Last.Value.BeginTimestamp) > pauseTimeout)
+                if (((timeIndex / sampleFrequency) - history.Last.Value.BeginTimestamp) > pauseTimeout)
                 {
                     if (rhythm > 0) 
                     {
