@@ -695,7 +695,7 @@ namespace ECGSmartTrainer
                         // SyncResultCode.Other.
                         var values = courseResponse.Headers.GetValues("Dalnodex-Api-Version");
                         int versionNum = 2;
-                        Int32.TryParse(values.First(), out versionNum);
+                        if (Int32.TryParse(values.First(), out int parsedVersion)) versionNum = parsedVersion;
                         ServerApiVersion = versionNum;
                     }
                     else if (courseResponse.StatusCode == System.Net.HttpStatusCode.Forbidden)
@@ -727,7 +727,7 @@ namespace ECGSmartTrainer
 
                     var values = serverListResponse.Headers.GetValues("Dalnodex-Api-Version");
                     int versionNum = 2;
-                    Int32.TryParse(values.First(), out versionNum);
+                    if (Int32.TryParse(values.First(), out int parsedVersion)) versionNum = parsedVersion;
                     ServerApiVersion = versionNum;
                 }
                 else
