@@ -54,6 +54,7 @@ namespace MelraVex.DalvaLix.QRSDetector
         public void Start()
         {
             totalCount = 0;
+            source.Position = 0;
         }
 
         //dstData должен иметь длину, достаточную для записи count отсчетов, начиная с dstIndex
