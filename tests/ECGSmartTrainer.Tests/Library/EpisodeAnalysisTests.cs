@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelraVex.DalvaLix.AnalysisOfECGEpisodes;
+using MelraVex.MathLib.Common;
 using Xunit;
 
 namespace ECGSmartTrainer.Tests.Library
@@ -44,6 +45,21 @@ namespace ECGSmartTrainer.Tests.Library
             var episodes = Analyze(beats, 0);
             Assert.Contains(episodes, e => e.EpisodeType == ECGEpisodeTypeEnum.AF && e.PointType == ECGEpisodePointTypeEnum.Begin);
             Assert.DoesNotContain(episodes, e => e.EpisodeType == ECGEpisodeTypeEnum.Brad);
+        }
+
+        [Fact]
+        public void VFAnalysisAt500HzTakesWavesOfOneSample()
+        {
+            // A 5 Hz sawtooth at 500 Hz falls in one sample, so each falling wave is 2 samples long.
+            const int fs = 500;
+            var buffer = CyclicBuffer<float>.FromLength(fs * 60);
+            var vf = new VFAnalyzer_OneChannel(buffer, (Rational)fs);
+            for (int s = 0; s < 10; s++)
+            {
+                var second = Enumerable.Range(s * fs, fs).Select(i => (float)(0.001 * (i % 100) / 100.0)).ToArray();
+                buffer.Append(second, 0, second.Length);
+                vf.Analyze();
+            }
         }
     }
 }

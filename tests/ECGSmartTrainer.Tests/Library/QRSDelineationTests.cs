@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelraVex.DalvaLix.AnalysisOfECGEpisodes;
+using MelraVex.ECG;
 using Xunit;
 
 namespace ECGSmartTrainer.Tests.Library
@@ -45,6 +46,20 @@ namespace ECGSmartTrainer.Tests.Library
                 Assert.InRange(beat.PBounds_Raw.End - r, -0.08, -0.05);
                 Assert.Single(beat.PBounds);
             }
+        }
+
+        [Fact]
+        public void TheOnlyAcceptedTEndIsGivenToEveryLead()
+        {
+            // Lead 0's T end lies before its QRS end and is rejected; lead 1's is the only one left.
+            var leads = Enumerable.Range(0, 3).Select(_ => new QRSParams { QRSB = 0.05, QRSE = 0.10 }).ToArray();
+            leads[0].TE = 0.08;
+            leads[0].TVertex = 0.07;
+            leads[1].TE = 0.40;
+            leads[1].TVertex = 0.30;
+            QRSAnalyzer.SynchronizeTE(leads);
+            Assert.All(leads, p => Assert.Equal(0.40, p.TE, 6));
+            Assert.All(leads, p => Assert.Equal(0.30, p.TVertex, 6));
         }
 
         private static List<QRSEventArgs> Delineate(float[] ecg, int fs)
