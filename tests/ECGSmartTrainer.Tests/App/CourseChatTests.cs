@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ECGSmartTrainer.Tests.App
 {
-    /// <summary>G1-G6: the chat with the clinic and the push messages.</summary>
+    /// <summary>The chat with the clinic and the push messages.</summary>
     [Collection("App")]
     public class CourseChatTests
     {

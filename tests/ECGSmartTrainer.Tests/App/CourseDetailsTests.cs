@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ECGSmartTrainer.Tests.App
 {
-    /// <summary>E1-E4: a completed session's details, its comment, its ECG upload and sharing.</summary>
+    /// <summary>A completed session's details, its comment, its ECG upload and sharing.</summary>
     [Collection("App")]
     public class CourseDetailsTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ECGSmartTrainer.Tests.App
 {
-    /// <summary>B1-B4: linking the phone to a course, the offline course, unlinking and clearing.</summary>
+    /// <summary>Linking the phone to a course, the offline course, unlinking and clearing.</summary>
     [Collection("App")]
     public class CourseLinkTests
     {

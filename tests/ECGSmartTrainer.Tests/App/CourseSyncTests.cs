@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ECGSmartTrainer.Tests.App
 {
-    /// <summary>B5-B9: pulling the course, the session list, marking missed sessions and uploading changes.</summary>
+    /// <summary>Pulling the course, the session list, marking missed sessions and uploading changes.</summary>
     [Collection("App")]
     public class CourseSyncTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ECGSmartTrainer.Tests.App
 {
-    /// <summary>D7: the live telemetry of a running session reaches the clinic's server.</summary>
+    /// <summary>The live telemetry of a running session reaches the clinic's server.</summary>
     [Collection("App")]
     public class CourseTelemetryTests
     {

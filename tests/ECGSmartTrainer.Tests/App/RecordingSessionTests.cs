@@ -24,7 +24,7 @@ namespace ECGSmartTrainer.Tests.App
             this.app = app;
         }
 
-        /// <summary>D3: the preparation screen shows the recorder's battery and contact, and allows the start only when both are good.</summary>
+        /// <summary>The preparation screen shows the recorder's battery and contact, and allows the start only when both are good.</summary>
         [Theory]
         [InlineData("80", "5", true, "All electrodes are in good contact")]
         [InlineData("20", "5", false, "The recorder battery is low. Charge it before the session.")]
@@ -47,7 +47,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D4, D5: the ECG page switches the recorder to ECG and shows its signal; the contact page switches it back.</summary>
+        /// <summary>The ECG page switches the recorder to ECG and shows its signal; the contact page switches it back.</summary>
         [Fact]
         public void PreparationPagesSwitchBetweenEcgAndContact()
         {
@@ -94,7 +94,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D6, G7: a session shows the heart rate of the recorder's ECG, the live ECG page and the recording notification.</summary>
+        /// <summary>A session shows the heart rate of the recorder's ECG, the live ECG page and the recording notification.</summary>
         [Fact]
         public void SessionShowsLiveHeartRateEcgAndNotification()
         {
@@ -118,7 +118,7 @@ namespace ECGSmartTrainer.Tests.App
         }
 
         /// <summary>
-        /// D17: stopping ends the session: the finish screen, the session completed with its
+        /// Stopping ends the session: the finish screen, the session completed with its
         /// heart rate, comment and Borg value, its EDF file holding the recorder's ECG, and the
         /// session and file on the server.
         /// </summary>
@@ -164,7 +164,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D8: the event button, a held event button's comment, blood pressure and SpO2 are written into the session's recording.</summary>
+        /// <summary>The event button, a held event button's comment, blood pressure and SpO2 are written into the session's recording.</summary>
         [Fact]
         public void InSessionEventsAndReadingsAreRecorded()
         {
@@ -200,7 +200,7 @@ namespace ECGSmartTrainer.Tests.App
         }
 
         /// <summary>
-        /// D12, D18: a 6-minute walk test asks for blood pressure and SpO2 first, offers the walk
+        /// A 6-minute walk test asks for blood pressure and SpO2 first, offers the walk
         /// after the rest, and after the walk asks for the readings, the distance and the Borg
         /// value; all are kept with the session and the walk is marked in its recording.
         /// </summary>
@@ -236,7 +236,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.Contains(notes, n => n.StartsWith("EVT eventStopWalking"));
         }
 
-        /// <summary>D9: the sound button turns the spoken prompts on and off.</summary>
+        /// <summary>The sound button turns the spoken prompts on and off.</summary>
         [Fact]
         public void SoundButtonTogglesThePrompts()
         {
@@ -256,7 +256,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D10: the ECG view's zoom buttons change the scales shown and kept, and the filter switches change the trace.</summary>
+        /// <summary>The ECG view's zoom buttons change the scales shown and kept, and the filter switches change the trace.</summary>
         [Fact]
         public void EcgViewZoomAndFiltersApply()
         {
@@ -297,7 +297,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
     
-        /// <summary>D11: the session header warns of a heart rate under or over the course's range (90-130) and of an electrode that came off.</summary>
+        /// <summary>The session header warns of a heart rate under or over the course's range (90-130) and of an electrode that came off.</summary>
         [Theory]
         [InlineData(75, "", "increaseRateHeader")]
         [InlineData(150, "", "decreaseRateHeader")]
@@ -318,7 +318,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D16: when the phone's storage runs short during a session, the session stops and is finished as usual.</summary>
+        /// <summary>When the phone's storage runs short during a session, the session stops and is finished as usual.</summary>
         [Fact]
         public void SessionStopsWhenStorageRunsShort()
         {
@@ -343,7 +343,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>G7: when the session's planned time is up, the service's notification says so.</summary>
+        /// <summary>When the session's planned time is up, the service's notification says so.</summary>
         [Fact]
         public void ReachedTimeLimitIsNotified()
         {
@@ -363,7 +363,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>G7: six minutes into the walk, the service's notification says to stop walking, and the readings after the walk are asked.</summary>
+        /// <summary>Six minutes into the walk, the service's notification says to stop walking, and the readings after the walk are asked.</summary>
         [Fact]
         public void WalkEndsAfterSixMinutesWithANotification()
         {
@@ -379,7 +379,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D13, B9: with location sharing on, the fixes of the phone's GPS make the session's route and distance, which reach the server with its efficiency.</summary>
+        /// <summary>With location sharing on, the fixes of the phone's GPS make the session's route and distance, which reach the server with its efficiency.</summary>
         [Fact]
         public void SessionTracksTheRoute()
         {
@@ -425,7 +425,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
     
-        /// <summary>D15: a running session is saved every 30 s to an autosave recording, which is dropped once the session is saved.</summary>
+        /// <summary>A running session is saved every 30 s to an autosave recording, which is dropped once the session is saved.</summary>
         [Fact]
         public void RunningSessionIsAutosaved()
         {
@@ -446,7 +446,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D14: the recorder's accelerometer of a walk (two steps a second) gives the session its step count.</summary>
+        /// <summary>The recorder's accelerometer of a walk (two steps a second) gives the session its step count.</summary>
         [Fact]
         public void WalkingStepsAreCounted()
         {
@@ -472,7 +472,7 @@ namespace ECGSmartTrainer.Tests.App
             Assert.All(rates, r => Assert.InRange(r, 110, 130));
         }
 
-        /// <summary>D14: lying down after standing is marked as a pose change in the session's EDF file.</summary>
+        /// <summary>Lying down after standing is marked as a pose change in the session's EDF file.</summary>
         [Fact]
         public void LyingDownIsMarkedAsAPoseChange()
         {

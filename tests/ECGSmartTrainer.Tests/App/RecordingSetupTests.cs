@@ -25,7 +25,7 @@ namespace ECGSmartTrainer.Tests.App
             this.app = app;
         }
 
-        /// <summary>D1: the chosen recorder is shown and kept, its montage is reset, and the server learns its model and serial.</summary>
+        /// <summary>The chosen recorder is shown and kept, its montage is reset, and the server learns its model and serial.</summary>
         [Fact]
         public void PairedRecorderIsKeptAndReportedToTheServer()
         {
@@ -58,7 +58,7 @@ namespace ECGSmartTrainer.Tests.App
             }
         }
 
-        /// <summary>D2: the montages offered follow the recorder; the chosen one is shown and reaches the recording (CR2 6 leads: six ECG curves).</summary>
+        /// <summary>The montages offered follow the recorder; the chosen one is shown and reaches the recording (CR2 6 leads: six ECG curves).</summary>
         [Theory]
         [InlineData(RecordingKit.PS8EX, "PS8EX, 12 leads|PS8EX, 6 leads|PS8EX, 12 leads and breathing", "PS8EX, 6 leads", ECGMontages.PS8EX_6_Leads, 0)]
         [InlineData(RecordingKit.CR2, "CR2, 2 leads|CR2, 1 lead|CR2, waistcoat|CR2, 6 leads", "CR2, 6 leads", ECGMontages.CR2_6_Leads, 6)]
@@ -90,7 +90,7 @@ namespace ECGSmartTrainer.Tests.App
             RecordingKit.SelectMontage(recorder == RecordingKit.CR2 ? "CR2, 2 leads" : "PS8EX, 12 leads");
         }
 
-        /// <summary>D19: the extended settings read the firmware version from the recorder.</summary>
+        /// <summary>The extended settings read the firmware version from the recorder.</summary>
         [Fact]
         public void FirmwareVersionIsReadFromTheRecorder()
         {
@@ -103,9 +103,9 @@ namespace ECGSmartTrainer.Tests.App
         }
 
         /// <summary>
-        /// D21: a recording replayed through the emulation runs as a session: the heart rate of
+        /// A recording replayed through the emulation runs as a session: the heart rate of
         /// the file (60/min, not the recorder's) is shown and the session is saved as an emulation.
-        /// D14: the file's chest channel (20 breaths a minute) gives the session its breathing rate.
+        /// The file's chest channel (20 breaths a minute) gives the session its breathing rate.
         /// </summary>
         [Fact]
         public void RecordingIsReplayedAsASession()
