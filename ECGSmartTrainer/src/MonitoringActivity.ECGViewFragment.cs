@@ -234,7 +234,7 @@ namespace ECGSmartTrainer
             {
                 // Each curve keeps 15 units of history at samplingFrequency, in a round buffer
                 // that overwrites old samples.
-                MemoryCurve curve = new MemoryCurve(15, CurveUnits.CURVE_YUNITS_MV, (float)samplingFrequency, GetChannelName(i));
+                MemoryCurve curve = new MemoryCurve(15, CurveUnits.CURVE_YUNITS_MV, samplingFrequency, GetChannelName(i));
                 curve.SetHardwareChannel(i);
                 curve.SetRoundBuffer(true);
                 curves.Add(curve);

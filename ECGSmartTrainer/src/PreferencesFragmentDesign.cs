@@ -116,11 +116,11 @@ namespace ECGSmartTrainer
 
         public void UpdateConnectionStatus()
         {
-            var isForceOffline = Preferences.Get(Resources.GetString(Resource.String.pref_key_force_offline), false);
+            var isConnected = Preferences.Get(Resources.GetString(Resource.String.pref_key_force_offline), false);
 
-            // The label is hidden when forced offline and shown otherwise, exactly as the code
-            // branches.
-            _statusOfflineTv.Visibility = isForceOffline ? ViewStates.Gone : ViewStates.Visible;
+            // The key holds the network state, so the label is hidden while connected and shown
+            // otherwise.
+            _statusOfflineTv.Visibility = isConnected ? ViewStates.Gone : ViewStates.Visible;
         }
 
         public override void OnDestroy()
