@@ -368,8 +368,10 @@ namespace ECGSmartTrainer
             else
                 StartForeground(REG_SERVICE_NOTIFICATION_ID, notification);
 
-            // A new ping receiver is registered on each start command, but OnDestroy unregisters
-            // only the last one stored here.
+            // A new ping receiver is registered on each start command, so the one from an earlier
+            // start is unregistered first; OnDestroy unregisters the last one stored here.
+            if (pingReceiver != null)
+                this.BaseContext.UnregisterReceiver(pingReceiver);
             pingReceiver = new PingBroadcastReceiver(this);
             if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
                 ContextCompat.RegisterReceiver(this.BaseContext, pingReceiver, new IntentFilter(ACTION_PING), ContextCompat.ReceiverNotExported);
@@ -378,9 +380,9 @@ namespace ECGSmartTrainer
 
             ChangeState(BluetoothDataServiceState.IDLE);
             PowerManager powerManager = (PowerManager)GetSystemService(PowerService);
-            _wakeLock = powerManager.NewWakeLock(WakeLockFlags.Partial, "BluetoothDataServiceWakeLock");
-            // The lock is not reference counted, so repeated start commands that call Acquire are
-            // all undone by the single Release in OnDestroy.
+            _wakeLock ??= powerManager.NewWakeLock(WakeLockFlags.Partial, "BluetoothDataServiceWakeLock");
+            // One lock serves every start command. It is not reference counted, so repeated start
+            // commands that call Acquire are all undone by the single Release in OnDestroy.
             _wakeLock?.SetReferenceCounted(false);
             _wakeLock?.Acquire();
 
@@ -684,6 +686,8 @@ namespace ECGSmartTrainer
         {
             // The timer ticks every 100 ms, so despite its name SecondsWithoutUpdate counts ticks.
             // The limit of 100 ticks is about 10 s without an update.
+            // A timer from an earlier preparing is disposed, so only one counts the silence.
+            _timer?.Dispose();
             _timer = new System.Timers.Timer { Interval = 100 };
             ResponseHandler.SecondsWithoutUpdate = 0;
             _timer.Elapsed += CheckIfDeviceIsDisconnected;

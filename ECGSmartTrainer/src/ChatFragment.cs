@@ -79,6 +79,9 @@ namespace ECGSmartTrainer
         {
             _showHeader = showHeader;
             _showActions = showActions;
+            Arguments = new Bundle();
+            Arguments.PutBoolean(nameof(showHeader), showHeader);
+            Arguments.PutBoolean(nameof(showActions), showActions);
         }
 
         public ChatFragment()
@@ -89,6 +92,10 @@ namespace ECGSmartTrainer
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // The flags are read back from the arguments, which the system keeps for a fragment
+            // it recreates through the parameterless constructor.
+            _showHeader = Arguments?.GetBoolean("showHeader", true) ?? true;
+            _showActions = Arguments?.GetBoolean("showActions", true) ?? true;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -93,8 +93,6 @@ namespace ECGSmartTrainer
 
         protected override void OnStart()
         {
-            // This calls OnResume's base rather than OnStart's, so base.OnStart is never invoked
-            // from here.
             base.OnStart();
 
             // Handlers are added here and removed in OnStop; keep the two lists in step or a
@@ -148,10 +146,14 @@ namespace ECGSmartTrainer
 
         /// <summary>
         /// Starts the service (as a foreground service from Android O) and binds it once;
-        /// _isServiceBound keeps a repeated call from binding twice.
+        /// _isServiceBound keeps a repeated call, as from OnStart and then OnActivityResult, from
+        /// replacing the bound connection.
         /// </summary>
         private void RunService(Bundle savedInstanceState)
         {
+            if (_isServiceBound)
+                return;
+
             bluetoothDataServiceConnection = new BluetoothDataServiceConnection();
             bluetoothDataServiceConnection.OnConnected += BluetoothDataServiceConnection_OnConnected;
 
@@ -201,7 +203,7 @@ namespace ECGSmartTrainer
         {
             Android.Util.Log.Debug(TAG, $"onChangeServiceState from {oldState} to {newState}");
 
-            // A freshly started service reporting NONE means it is idle; connecting is deferred
+            // A freshly started service that turns IDLE is ready to connect; connecting is deferred
             // 250 ms on a pool thread.
             if (oldState == BluetoothDataServiceState.JUST_STARTED && newState == BluetoothDataServiceState.IDLE)
             {

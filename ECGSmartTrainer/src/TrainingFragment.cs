@@ -1111,12 +1111,14 @@ namespace ECGSmartTrainer
                 }
                 else
                 {
-                    // Clearing lastBreakStart lets the next break start a fresh debounce.
+                    // Clearing lastBreakStart lets the next break start a fresh debounce. Only the
+                    // electrode-break header gives way; a rate header keeps its timeout.
                     breaksDebounceCTS?.Cancel();
                     breaksDebounceCTS?.Dispose();
                     breaksDebounceCTS = null;
                     lastBreakStart = null;
-                    ShowHeader(Header.Default);
+                    if (currentHeader == Header.ElectrodeBreak)
+                        ShowHeader(Header.Default);
                 }
 
                 // The impedance view is refreshed on every call, even when the header stays
@@ -1140,10 +1142,12 @@ namespace ECGSmartTrainer
         private void ShowHeader(Header h)
         {
             // Red stop and device break outrank electrode breaks, so a pending debounced electrode
-            // header is cancelled here rather than allowed to replace them after its delay.
+            // header is cancelled here rather than allowed to replace them after its delay. Breaks
+            // still present afterwards start a fresh debounce.
             if(h == Header.RedStop || h == Header.DeviceBreak)
             {
                 breaksDebounceCTS?.Cancel();
+                lastBreakStart = null;
             }
 
             defaultHeader.Visibility = h == Header.Default ? ViewStates.Visible : ViewStates.Gone;

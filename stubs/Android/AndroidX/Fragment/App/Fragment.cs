@@ -53,6 +53,8 @@ namespace AndroidX.Fragment.App
 
         public View View { get; internal set; }
 
+        public Bundle Arguments { get; set; }
+
         public bool IsAdded
         {
             get { return Manager != null && State >= FragmentState.Attached; }
